@@ -1,0 +1,14 @@
+using System;
+
+namespace Autodesk.AutoCAD.CustomMigrator
+{
+    /// <summary>
+    /// Creates a structured XML log
+    /// </summary>
+    public interface ILogXML
+    {
+        void LogXMLStartSection(LogSection section);
+        void LogXMLEndSection();
+        void LogXMLElement(LogOperation operation, LogCategory category, String message);
+    }
+}
