@@ -244,7 +244,7 @@ namespace Autodesk.AutoCAD.RecoverAll {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to %SystemRoot%\system32\msxsl.exe %S &quot;%APPDATA%\Autodesk\ApplicationPlugins\RecoverAll\Content\RecoverAll.xslt&quot; /o %D.
+        ///   Looks up the XSLT stylesheet that turns the report XML into the report's HTML page.
         /// </summary>
         internal static string XSLTFile1 {
             get {

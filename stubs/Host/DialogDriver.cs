@@ -1,0 +1,130 @@
+// Stand-in for the person at the CAD program's dialogs: while a modal WinForms dialog (or message box) is open,
+// each script line acts on it (under Xvfb; it needs a display):
+//   NAME            clicks the control (button, check box, menu or tool strip item) of that Name or Text
+//   NAME=VALUE      sets it: text boxes and editable combo boxes take the text; check and radio boxes true/false;
+//                   list and combo boxes select the item with that text (or index #N); numeric boxes the number
+//   GRID[R,C]=VALUE sets a DataGridView cell
+//   *cancel*, or the end of the input, closes the dialog with Cancel.
+// When a dialog first appears its title and the names of its controls are printed.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+
+namespace Hosting
+{
+	public static partial class DialogDriver
+	{
+		[ThreadStatic] static Timer timer;
+		[ThreadStatic] static bool busy;
+		static readonly HashSet<Form> announced = new HashSet<Form>();
+		/// <summary>Setters a part may add for its own controls: (control, index text or null, value) → handled.</summary>
+		public static readonly List<Func<Control, string, string, bool>> Setters = new List<Func<Control, string, string, bool>>();
+
+		/// <summary>Starts the driver on this thread when there is a display.</summary>
+		public static void Ensure()
+		{
+			if (timer != null || Environment.GetEnvironmentVariable("DISPLAY") == null) return;
+			timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) => Tick();
+			timer.Start();
+		}
+
+		static void Tick()
+		{
+			if (busy) return;
+			var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+			if (form == null) return;
+			busy = true;
+			try
+			{
+				if (announced.Add(form))
+					Script.WriteLine("[dialog " + form.Text + "] " + string.Join(" ", All(form).Where(c => !string.IsNullOrEmpty(c.Name)).Select(c => c.Name)));
+				var line = Script.ReadLine();
+				if (line == null || line.Trim().Equals("*cancel*", StringComparison.OrdinalIgnoreCase))
+				{
+					Script.WriteLine("[dialog] *Cancel*");
+					form.DialogResult = DialogResult.Cancel;
+					form.Close();
+					return;
+				}
+				Script.WriteLine("[dialog] " + line);
+				try { Apply(form, line.Trim()); }
+				catch (Exception e) { Script.WriteLine("[dialog] " + e.Message); }
+			}
+			finally { busy = false; }
+		}
+
+		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+		static IEnumerable<ToolStripItem> Items(Control c) => All(c).OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>())
+			.Concat(c is Form f && f.ContextMenuStrip != null ? f.ContextMenuStrip.Items.Cast<ToolStripItem>() : Enumerable.Empty<ToolStripItem>());
+
+		static string Plain(string s) => (s ?? "").Replace("&", "").Trim();
+
+		static bool Named(Control c, string name) => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Plain(c.Text), name, StringComparison.OrdinalIgnoreCase);
+
+		public static void Apply(Form form, string line)
+		{
+			var m = Regex.Match(line, @"^([^=\[]+)(?:\[([^\]]*)\])?(?:=(.*))?$");
+			string name = m.Groups[1].Value.Trim(), index = m.Groups[2].Success ? m.Groups[2].Value : null, value = m.Groups[3].Success ? m.Groups[3].Value : null;
+			var control = All(form).FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) && c.Visible)
+				?? All(form).FirstOrDefault(c => Named(c, name) && c.Visible) ?? All(form).FirstOrDefault(c => Named(c, name));
+			if (control == null)
+			{
+				var item = Items(form).FirstOrDefault(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Plain(i.Text), name, StringComparison.OrdinalIgnoreCase));
+				if (item == null) throw new ArgumentException("no control " + name);
+				item.PerformClick();
+				return;
+			}
+			if (value == null && index == null) { Click(control); return; }
+			foreach (var s in Setters) if (s(control, index, value)) return;
+			switch (control)
+			{
+				case DataGridView g when index != null:
+					{
+						var rc = index.Split(',').Select(x => int.Parse(x.Trim(), CultureInfo.InvariantCulture)).ToArray();
+						g.CurrentCell = g[rc[1], rc[0]];
+						g.BeginEdit(true);
+						if (g.EditingControl != null) g.EditingControl.Text = value; else g.CurrentCell.Value = value;
+						g.EndEdit();
+						break;
+					}
+				case CheckBox cb: cb.Checked = bool.Parse(value); break;
+				case RadioButton rb: rb.Checked = bool.Parse(value); break;
+				case NumericUpDown n: n.Value = decimal.Parse(value, CultureInfo.InvariantCulture); break;
+				case ListView lv:
+					{
+						foreach (ListViewItem i in lv.Items) if (string.Equals(i.Text, value, StringComparison.OrdinalIgnoreCase)) { i.Selected = true; i.Focused = true; }
+						break;
+					}
+				case ListControl lc when !(control is ComboBox cbx && cbx.DropDownStyle != ComboBoxStyle.DropDownList):
+					{
+						int at = value.StartsWith("#") ? int.Parse(value.Substring(1), CultureInfo.InvariantCulture) : -1;
+						if (at < 0)
+						{
+							System.Collections.IList items = lc is ComboBox c1 ? (System.Collections.IList)c1.Items : ((ListBox)lc).Items;
+							for (int i = 0; i < items.Count; i++) if (string.Equals(lc.GetItemText(items[i]), value, StringComparison.OrdinalIgnoreCase)) { at = i; break; }
+						}
+						if (at < 0) throw new ArgumentException("no item " + value);
+						lc.SelectedIndex = at;
+						break;
+					}
+				default: control.Text = value; break;
+			}
+		}
+
+		static void Click(Control c)
+		{
+			switch (c)
+			{
+				case Button b: b.PerformClick(); break;
+				case CheckBox cb: cb.Checked = !cb.Checked; break;
+				case RadioButton rb: rb.PerformClick(); break;
+				default: typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(c, new object[] { EventArgs.Empty }); break;
+			}
+		}
+	}
+}
