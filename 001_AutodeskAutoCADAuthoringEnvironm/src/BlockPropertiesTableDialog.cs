@@ -89,6 +89,12 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         /// </summary>
         private bool mbDataErrorDisplayed = false;
         /// <summary>
+        /// Table row that mMainGrid_RowsAdded made for a row begun in the new-row line; only that row
+        /// is dropped when the new-row line is removed. Mono's grid also removes (and silently re-adds)
+        /// its new-row line when columns change or its handle is created, and that is no abandoned row.
+        /// </summary>
+        private BlockPropertiesTableRow mRowFromNewRowLine = null;
+        /// <summary>
         /// Editing control currently subscribed to PreviewPaste; the grid reuses editing controls,
         /// so this stops one control from being subscribed twice.
         /// </summary>
@@ -415,7 +421,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         DataGridViewPasteTextBoxColumn textColumn = new DataGridViewPasteTextBoxColumn();
 
                         // Support multiline text editing for text attributes.
-                        if (DxfCode.Handle == parameter.DataType)
+                        if (DwgDataType.DwgHandle == parameter.DataType)
                         {
                             // Only a handle-typed parameter whose parameter object is a multiline
                             // attribute definition gets multiline editing.
@@ -628,6 +634,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                 // with the table.
                 int rowIndex = e.RowIndex - 1;
                 mMainGrid.Rows[rowIndex].Tag = mTable.Rows[rowIndex];
+                mRowFromNewRowLine = mTable.Rows[rowIndex];
             }
             else
             {
@@ -667,6 +674,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                 int rowIndex = e.RowIndex - 1;
 
                 if (rowIndex < 0) return;
+                if (mTable.Rows[rowIndex] != mRowFromNewRowLine) return;
 
                 // The table row that mMainGrid_RowsAdded created is dropped, and the grid row now
                 // at that index is blanked.
@@ -720,7 +728,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
                 // Only handle-typed parameters without a value set accept a typed unmatched value;
                 // all others are gray and read-only.
-                if (parameter.DataType != DxfCode.Handle || parameter.ValueSet != null)
+                if (parameter.DataType != DwgDataType.DwgHandle || parameter.ValueSet != null)
                 {
                     newCol.ReadOnly = true;
                     newCol.DefaultCellStyle.ForeColor = newCol.DefaultCellStyle.SelectionForeColor = Color.Gray;

@@ -914,9 +914,13 @@ namespace Autodesk.AutoCAD.Underlay
                 UpdateSheetListBox(null);
 
                 m_lastSelectedIndex = -1;
-                //remove the invalid item
+                //remove the invalid item (from the bound list: a data-bound combo's Items cannot change)
                 if (-1 != comboBoxName.SelectedIndex)
-                    comboBoxName.Items.RemoveAt(comboBoxName.SelectedIndex);
+                {
+                    ArrayList fileInfoList = new ArrayList((ArrayList)comboBoxName.DataSource);
+                    fileInfoList.RemoveAt(comboBoxName.SelectedIndex);
+                    comboBoxName.DataSource = fileInfoList;
+                }
                 // Falls back to the first entry after removing the one that failed.
                 comboBoxName.SelectedIndex = 0;
             }

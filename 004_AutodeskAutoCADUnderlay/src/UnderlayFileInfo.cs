@@ -70,9 +70,9 @@ namespace Autodesk.AutoCAD.Underlay
                     // Index 0 holds the root (for example a drive such as "C:"), which the check
                     // above has already matched, so the scan for the first differing directory
                     // starts at 1.
-                    while (dwgDirs[i] == fileDirs[i]
-                        && i < dwgDirs.Length
-                        && i < fileDirs.Length)
+                    while (i < dwgDirs.Length
+                        && i < fileDirs.Length
+                        && dwgDirs[i] == fileDirs[i])
                     {
                         i++;
                     }
@@ -359,11 +359,13 @@ namespace Autodesk.AutoCAD.Underlay
                     {
                         ui.Dispose();
                     }
+                    _disposableItems = null;
                 }
             }
             if(null != _file)
             {
                 _file.Dispose();
+                _file = null;
             }
         }
         #endregion

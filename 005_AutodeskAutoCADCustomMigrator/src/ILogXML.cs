@@ -5,7 +5,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
     /// <summary>
     /// Creates a structured XML log
     /// </summary>
-    public interface ILogXML
+    public interface IXmlLog
     {
         void LogXMLStartSection(LogSection section);
         void LogXMLEndSection();

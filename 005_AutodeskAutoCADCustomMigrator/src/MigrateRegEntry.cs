@@ -312,7 +312,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
                                 double vc = 6.428571428571429 * DWordVal - 27.142857142857142;
 
                                 //round the value to the nearest whole number
-                                System.Math.Round(vc, 0);
+                                DWordVal = (int)System.Math.Round(vc, 0);
                             }
                             else if (DWordVal <= 95)
                             {
@@ -321,7 +321,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
                                 double vc = (.54216867469879510 * (double)DWordVal) + 43.493975903614455;
 
                                 // round the value to the nearest whole number
-                                System.Math.Round(vc, 0);
+                                DWordVal = (int)System.Math.Round(vc, 0);
                             }
                         }
 

@@ -89,7 +89,11 @@ namespace Autodesk.AutoCAD.CustomMigrator
         public enum MigrationType
         {
             Registry,
-            Machine
+            Machine,
+            // The exchange-file side of an export or import is the machine side.
+            ExportCfg = Machine,
+            Import = Machine,
+            ImportCfg = Machine
         }
 
         public MigrationType m_migrationType;
@@ -296,6 +300,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
             m_version        = dataFile.Version;
             m_regRootKey     = dataFile.RegRootKey;
             m_productTag     = dataFile.ProductTag;
+            m_languageTag    = dataFile.Language;
 
             // Need to store the prodInfo in the keys (sometimes we need to compare the key value
             // with the file values)

@@ -49,6 +49,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 			{ "TILEMODE", d => (short)(d.TileMode ? 1 : 0) },
 			{ "DWGNAME", d => Path.GetFileName(d.Filename) },
 			{ "DWGPREFIX", d => (Path.GetDirectoryName(d.Filename) ?? "") + Path.DirectorySeparatorChar },
+			{ "DWGTITLED", d => (short)(DocumentManager.GetDocument(d)?.IsUntitled == true ? 0 : 1) },
 		};
 		static readonly Dictionary<string, Action<Database, object>> dbSet = new Dictionary<string, Action<Database, object>>(StringComparer.OrdinalIgnoreCase)
 		{

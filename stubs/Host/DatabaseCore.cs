@@ -70,7 +70,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		public ObjectId ByLayerLinetype => ((LinetypeTable)Lookup(LinetypeTableId.OldId))["ByLayer"];
 		public ObjectId ByBlockLinetype => ((LinetypeTable)Lookup(LinetypeTableId.OldId))["ByBlock"];
 		public ObjectId ContinuousLinetype => ((LinetypeTable)Lookup(LinetypeTableId.OldId))["Continuous"];
-		public ObjectId CurrentSpaceId => ((BlockTable)Lookup(BlockTableId.OldId))[TileMode ? BlockTableRecord.ModelSpace : BlockTableRecord.PaperSpace];
+		public ObjectId CurrentSpaceId => !blockEditorSpace.IsNull ? blockEditorSpace : ((BlockTable)Lookup(BlockTableId.OldId))[TileMode ? BlockTableRecord.ModelSpace : BlockTableRecord.PaperSpace];
 		public long ApproxNumObjects => objects.Count;
 
 		internal bool Contains(long handle) => objects.ContainsKey(handle);

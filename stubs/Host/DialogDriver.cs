@@ -20,6 +20,9 @@ namespace Hosting
 		[ThreadStatic] static Timer timer;
 		[ThreadStatic] static bool busy;
 		static readonly HashSet<Form> announced = new HashSet<Form>();
+		/// <summary>Forms left open by an earlier script (Mono may keep a closed dialog listed): never driven.</summary>
+		static readonly HashSet<Form> stale = new HashSet<Form>();
+		internal static void ForgetOpenForms() { foreach (Form f in Application.OpenForms) stale.Add(f); }
 		/// <summary>Setters a part may add for its own controls: (control, index text or null, value) → handled.</summary>
 		public static readonly List<Func<Control, string, string, bool>> Setters = new List<Func<Control, string, string, bool>>();
 
@@ -35,9 +38,10 @@ namespace Hosting
 		static void Tick()
 		{
 			if (busy) return;
-			var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+			var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !f.IsDisposed && !stale.Contains(f));
 			if (form == null) return;
 			busy = true;
+			bool posted = false;
 			try
 			{
 				if (announced.Add(form))
@@ -51,10 +55,12 @@ namespace Hosting
 					return;
 				}
 				Script.WriteLine("[dialog] " + line);
-				try { Apply(form, line.Trim()); }
-				catch (Exception e) { Script.WriteLine("[dialog] " + e.Message); }
+				// Applied once this tick has returned, so that a dialog the line opens gets ticks (Mono's timer never
+				// ticks inside its own handler); no line is read until then.
+				form.BeginInvoke((Action)(() => { busy = false; try { Apply(form, line.Trim()); } catch (Exception e) { Script.WriteLine("[dialog] " + e.Message); } }));
+				posted = true;
 			}
-			finally { busy = false; }
+			finally { if (!posted) busy = false; }
 		}
 
 		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));

@@ -35,6 +35,7 @@ namespace Hosting
 			var path = Arg("File name: ");
 			if (string.IsNullOrEmpty(path)) return;
 			Application.DocumentManager.MdiActiveDocument.Database.SaveAs(path, DwgVersion.Current);
+			Application.DocumentManager.MdiActiveDocument.IsUntitled = false;
 			Application.SetSystemVariable("DBMOD", (short)0);
 		}
 

@@ -100,7 +100,7 @@ namespace Autodesk.AutoCAD.Runtime
 		public Type Type { get; }
 		public string Name => "AcDb" + Type.Name;
 		public string DxfName => DxfNames.TryGetValue(Type.Name, out var n) ? n : Type.Name.ToUpperInvariant();
-		public string AppName => "ObjectDBX Classes";
+		public string AppName => Type.Assembly == typeof(RXClass).Assembly ? "ObjectDBX Classes" : Type.Assembly.GetName().Name;
 		public RXClass MyParent => Type.BaseType == null ? null : Of(Type.BaseType);
 		public bool IsDerivedFrom(RXClass other) => other != null && other.Type.IsAssignableFrom(Type);
 		public override string ToString() => Name;

@@ -7,6 +7,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 		static void DefaultSystemVariables()
 		{
 			var v = SystemVariables;
+			Part007SystemVariables(); // DBMOD and DXEVAL on the drawing (Part007/DatabaseExtras.cs)
 			v["SDI"] = (short)0;
 			v["AUDITCTL"] = (short)0;
 			v["ISAVEBAK"] = (short)1;
@@ -25,8 +26,17 @@ namespace Autodesk.AutoCAD.ApplicationServices
 			v["DIMZIN"] = (short)0;
 			v["ANGBASE"] = 0.0;
 			v["ANGDIR"] = (short)0;
-			v["DWGTITLED"] = (short)0;
-			v["CPROFILE"] = "<<Unnamed Profile>>";
+			v["BLOCKEDITOR"] = (short)0; // set by BEDIT/BCLOSE (Part001)
+			v["BACTIONCOLOR"] = "7"; // Part001 (block editor settings)
+			v["BPARAMETERCOLOR"] = "170"; // Part001
+			v["BPARAMETERSIZE"] = (short)12; // Part001
+			v["BGRIPOBJSIZE"] = (short)8; // Part001
+			v["CPROFILE"] = "<<Unnamed Profile>>"; // Part004
+			v["FULLOPEN"] = (short)1; // Part008
+			v["LAYLOCKFADECTL"] = (short)50; // Part008
+			v["LAYOUTREGENCTL"] = (short)2; // Part008
+			v["REFEDITNAME"] = ""; // Part008
+			v["SETBYLAYERMODE"] = (short)255; // Part008
 		}
 	}
 }

@@ -191,9 +191,9 @@ namespace Autodesk.AutoCAD.ResetSettings
         public static ResetSettingsLauncher GetResetSettingsLauncher(this VerticalMigratorManager verMgr)
         {
             object retVal = null;
-            // The launcher comes back through an out parameter; anything not a
+            // The launcher comes back through a ref parameter; anything not a
             // ResetSettingsLauncher gives null.
-            verMgr.CallVerticalMigration(VerticalMigratorManager.AXN_GET_RESETSETTINGS_LAUNCHER, null, out retVal);
+            verMgr.CallVerticalMigration(VerticalMigratorManager.AXN_GET_RESETSETTINGS_LAUNCHER, null, ref retVal);
             return retVal as ResetSettingsLauncher;
         }
     }

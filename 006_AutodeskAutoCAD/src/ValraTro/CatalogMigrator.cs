@@ -398,7 +398,7 @@ namespace Autodesk.AutoCAD.ValraTro
                             // into links under a folder named Palettes before it is saved.
                             if ((!(targetItem is Palette) && !(targetItem is Tool)))
                             {
-                                Util.ConvertToLinks(targetItem, CatalogItemType.Package, "Palettes");
+                                Autodesk.AutoCAD.Windows.ToolPalette.Util.ConvertToLinks(targetItem, CatalogItemType.Package, "Palettes");
                             }
 
                             // Recurse writes the children too, and EmbedImages stores the images

@@ -89,7 +89,7 @@ namespace Autodesk.AutoCAD.ValraTro
                 string PaletteLocatorKeyNameInXMLFile = "General\\" + PaletteLocatorKeyName;
                 string sourceToolPaletteFileLocation = null;
                 string sourceRegisteredToolsLocation = null;
-                using (var profileGeneralKey = GetProfileGeneralRegKey(SourceProductInfo.m_regRootKey, profileName, false))
+                using (var profileGeneralKey = Migrator.GetProfileGeneralRegKey(SourceProductInfo.m_regRootKey, profileName, false))
                 {
                     sourceToolPaletteFileLocation = GetSourcePaletteFileLocationFromRegistry(PaletteLocatorKeyName, PaletteLocatorKeyNameInXMLFile, sourceToolPaletteFileLocation, profileGeneralKey);
                     sourceRegisteredToolsLocation = GetSourceRegisteredToolsPathFromRegistry(sourceRegisteredToolsLocation, profileGeneralKey);
@@ -193,7 +193,7 @@ namespace Autodesk.AutoCAD.ValraTro
 
         protected virtual void MigratePaletteLocationsInRegistry(string schemeName, string profileName, string registryKeyName, string sourceLocations, List<string> targetLocations)
         {
-            using (var profileGeneralKey = GetProfileGeneralRegKey(TargetProductInfo.m_regRootKey, profileName, true))
+            using (var profileGeneralKey = Migrator.GetProfileGeneralRegKey(TargetProductInfo.m_regRootKey, profileName, true))
             {
                 StringBuilder path = new StringBuilder();
                 foreach (var targetLocation in targetLocations)

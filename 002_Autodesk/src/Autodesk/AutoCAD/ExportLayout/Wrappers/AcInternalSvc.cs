@@ -14,7 +14,7 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         {
             var stat = Module1.acedMspaceModelDoc();
             // Unlike SetCurrentViewport, a non-OK status here is raised as an exception.
-            if (stat != Acad.ErrorStatus.OK)
+            if (stat != ErrorStatus.OK)
                 Interop.ThrowExceptionForErrorStatus((int)stat);
         }
     }
