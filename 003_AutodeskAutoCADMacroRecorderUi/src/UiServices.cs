@@ -174,6 +174,7 @@ namespace Autodesk.AutoCAD.MacroRecorderUi
             this.m_recServices.NodeModified -= new NodeModifiedEventHandler(this.recServices_NodeModified);
             this.m_recServices.RecorderStateChanged -= new RecorderStateChangedEventHandler(this.recServices_RecorderStateChanged);
             this.m_recServices.Macros.MacroCollectionModified -= new MacroNameCollectionEventHandler(this.recServices_MacroCollectionModified);
+            this.m_recServices.Macros.MacroMRUListModified -= new MacroMRUListEventHandler(this.Macros_MacroMRUListModified);
             Application.SystemVariableChanged -= new SystemVariableChangedEventHandler(Application_SystemVariableChanged);
             Application.Idle -= new EventHandler(Application_Idle);
             Application.BeginQuit -= new EventHandler(Application_BeginQuit);

@@ -1006,9 +1006,9 @@ namespace Autodesk.AutoCAD.DataExtraction
             {
                 throw new System.ArgumentNullException("dt");
             }
-            if (null == dt)
+            if (null == dc)
             {
-                throw new System.ArgumentNullException("dt");
+                throw new System.ArgumentNullException("dc");
             }
             foreach (Constraint c in dt.Constraints)
             {
@@ -1062,7 +1062,7 @@ namespace Autodesk.AutoCAD.DataExtraction
             // the column character width issue
             //
             bool colsAdded = false;
-            int cols = dr.Table.Columns.Count > 256 ? (int)256 : dr.Table.Columns.Count;
+            int cols = dr.Table.Columns.Count > 255 ? (int)255 : dr.Table.Columns.Count;
             for (int i = 0; i < cols; i++)
             {
                 System.Data.DataColumn dc = dr.Table.Columns[i];

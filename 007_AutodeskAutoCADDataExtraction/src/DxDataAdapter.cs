@@ -45,7 +45,7 @@ namespace Autodesk.AutoCAD.DataExtraction
         {
             get
             { 
-                return m_strName; 
+                return m_strDescription; 
             }
         }
 
@@ -53,7 +53,7 @@ namespace Autodesk.AutoCAD.DataExtraction
         {
             get
             {
-                return m_strDescription;
+                return m_strName;
             }
         }
 

@@ -96,6 +96,7 @@ namespace Autodesk.AutoCAD.DataExtraction
             if (m_doclist.ContainsKey(e.Document))
             {
                 e.Document.CommandWillStart -= new CommandEventHandler(Document_CommandWillStart);
+                e.Document.CommandEnded -= new CommandEventHandler(Document_CommandEnded);
                 m_doclist.Remove(e.Document);
             }
         }

@@ -6,6 +6,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
+using TransactionManager = Autodesk.AutoCAD.DatabaseServices.TransactionManager;
 
 namespace Autodesk.AutoCAD.LayerTools
 {

@@ -7,6 +7,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+using TransactionManager = Autodesk.AutoCAD.DatabaseServices.TransactionManager;
 
 namespace Autodesk.AutoCAD.LayerTools
 {

@@ -517,7 +517,7 @@ namespace Autodesk.AutoCAD.LayerTools
                 DBDictionary dict = myT.GetObject(objIdDict, OpenMode.ForWrite) as DBDictionary;
                 // <layout handle> <viewport handle>
                 dict.XData = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, RegAppName),
-                                                        new TypedValue((int)DxfCode.ExtendedDataAsciiString, dbLayout.Handle),
+                                                        new TypedValue((int)DxfCode.ExtendedDataAsciiString, dbLayout.Handle.ToString()),
                                                         new TypedValue((int)DxfCode.ExtendedDataAsciiString, strH));
 
                 myT.Commit();

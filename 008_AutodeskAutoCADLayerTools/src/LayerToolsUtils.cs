@@ -9,6 +9,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using TransactionManager = Autodesk.AutoCAD.DatabaseServices.TransactionManager;
 
 namespace Autodesk.AutoCAD.LayerTools
 {
