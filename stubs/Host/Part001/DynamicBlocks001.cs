@@ -1,8 +1,7 @@
 // Stand-in for the CAD program's dynamic-block model, as part 001 reads and writes it: a block's
 // evaluation graph and its nodes (user, flip and lookup parameters, lookup actions, the block
 // properties table), the parameters' property descriptors and value sets, the parameter view of a
-// property (IParameter), the lookup table storage (flat cells and column descriptors) with its four
-// static checks, and the block properties table (columns, rows that keep their identity, audit).
+// property (IParameter). The lookup action and the block properties table are in LookupAndTable001.cs.
 // All state is in fields, so the drawing file keeps it and transactions roll it back.
 using System;
 using System.Collections;
