@@ -17,6 +17,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Internal.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using System.Text;
+using Autodesk.AutoCAD.Internal.Windows;
 using Autodesk.Windows;
 using Autodesk.Internal.Windows;
 

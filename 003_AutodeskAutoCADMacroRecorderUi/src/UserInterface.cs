@@ -3,10 +3,12 @@ using System.Diagnostics;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Internal.Windows.Utility;
 using System.Collections.ObjectModel;
 
 using Autodesk.AutoCAD.MacroRecorder;
 using AcWindows = Autodesk.AutoCAD.Windows;
+using Autodesk.AutoCAD.Windows.Data;
 using System.ComponentModel;
 using Autodesk.AutoCAD.EditorInput;
 using System.Windows;

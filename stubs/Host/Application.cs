@@ -50,11 +50,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
 			{ "DWGNAME", d => Path.GetFileName(d.Filename) },
 			{ "DWGPREFIX", d => (Path.GetDirectoryName(d.Filename) ?? "") + Path.DirectorySeparatorChar },
 			{ "DWGTITLED", d => (short)(DocumentManager.GetDocument(d)?.IsUntitled == true ? 0 : 1) },
+			{ "INSUNITS", d => (short)d.Insunits },
 		};
 		static readonly Dictionary<string, Action<Database, object>> dbSet = new Dictionary<string, Action<Database, object>>(StringComparer.OrdinalIgnoreCase)
 		{
 			{ "CLAYER", (d, v) => d.Clayer = ((LayerTable)d.LayerTableId.GetObject(OpenMode.ForRead))[(string)v] },
 			{ "TILEMODE", (d, v) => d.TileMode = Convert.ToInt32(v) != 0 },
+			{ "INSUNITS", (d, v) => d.Insunits = (UnitsValue)Convert.ToInt16(v, System.Globalization.CultureInfo.InvariantCulture) },
 		};
 
 		static Application() { DefaultSystemVariables(); }

@@ -1,8 +1,10 @@
 // Stand-in for the person at the CAD program's dialogs: while a modal WinForms dialog (or message box) is open,
 // each script line acts on it (under Xvfb; it needs a display):
-//   NAME            clicks the control (button, check box, menu or tool strip item) of that Name or Text
+//   NAME            clicks the control (button, check box, menu or tool strip item) of that Name or Text, when it
+//                   is visible and enabled
 //   NAME=VALUE      sets it: text boxes and editable combo boxes take the text; check and radio boxes true/false;
-//                   list and combo boxes select the item with that text (or index #N); numeric boxes the number
+//                   list and combo boxes select the item with that text (or index #N) alone; numeric boxes the number
+//   NAME+=ITEM      adds the item to a multi-select list's selection
 //   GRID[R,C]=VALUE sets a DataGridView cell
 //   *cancel*, or the end of the input, closes the dialog with Cancel.
 // When a dialog first appears its title and the names of its controls are printed.
@@ -45,7 +47,11 @@ namespace Hosting
 			try
 			{
 				if (announced.Add(form))
-					Script.WriteLine("[dialog " + form.Text + "] " + string.Join(" ", All(form).Where(c => !string.IsNullOrEmpty(c.Name)).Select(c => c.Name)));
+				{
+					// A message box (Mono's own form) draws its text itself.
+					var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(form);
+					Script.WriteLine("[dialog " + form.Text + "] " + ((text != null ? text + " " : "") + string.Join(" ", All(form).Where(c => !string.IsNullOrEmpty(c.Name)).Select(c => c.Name))).TrimEnd());
+				}
 				var line = Script.ReadLine();
 				if (line == null || line.Trim().Equals("*cancel*", StringComparison.OrdinalIgnoreCase))
 				{
@@ -75,12 +81,14 @@ namespace Hosting
 		public static void Apply(Form form, string line)
 		{
 			var m = Regex.Match(line, @"^([^=\[]+)(?:\[([^\]]*)\])?(?:=(.*))?$");
-			string name = m.Groups[1].Value.Trim(), index = m.Groups[2].Success ? m.Groups[2].Value : null, value = m.Groups[3].Success ? m.Groups[3].Value : null;
-			var control = All(form).FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) && c.Visible)
-				?? All(form).FirstOrDefault(c => Named(c, name) && c.Visible) ?? All(form).FirstOrDefault(c => Named(c, name));
+			string name = m.Groups[1].Value.Trim().TrimEnd('+'), index = m.Groups[2].Success ? m.Groups[2].Value : null, value = m.Groups[3].Success ? m.Groups[3].Value : null;
+			bool add = m.Groups[1].Value.Trim().EndsWith("+");
+			// A hidden or disabled control or item is one a person cannot reach.
+			var control = All(form).FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) && c.Visible && c.Enabled)
+				?? All(form).FirstOrDefault(c => Named(c, name) && c.Visible && c.Enabled);
 			if (control == null)
 			{
-				var item = Items(form).FirstOrDefault(i => string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Plain(i.Text), name, StringComparison.OrdinalIgnoreCase));
+				var item = Items(form).FirstOrDefault(i => (string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(Plain(i.Text), name, StringComparison.OrdinalIgnoreCase)) && i.Available && i.Enabled);
 				if (item == null) throw new ArgumentException("no control " + name);
 				item.PerformClick();
 				return;
@@ -103,6 +111,7 @@ namespace Hosting
 				case NumericUpDown n: n.Value = decimal.Parse(value, CultureInfo.InvariantCulture); break;
 				case ListView lv:
 					{
+						if (!add) lv.SelectedItems.Clear();
 						foreach (ListViewItem i in lv.Items) if (string.Equals(i.Text, value, StringComparison.OrdinalIgnoreCase)) { i.Selected = true; i.Focused = true; }
 						break;
 					}
@@ -115,6 +124,7 @@ namespace Hosting
 							for (int i = 0; i < items.Count; i++) if (string.Equals(lc.GetItemText(items[i]), value, StringComparison.OrdinalIgnoreCase)) { at = i; break; }
 						}
 						if (at < 0) throw new ArgumentException("no item " + value);
+						if (lc is ListBox lb && !add) lb.ClearSelected();
 						lc.SelectedIndex = at;
 						break;
 					}

@@ -21,8 +21,17 @@ namespace Hosting
 		internal static void Push(IEnumerable<string> answers) { foreach (var a in answers) pushed.Enqueue(a); }
 		internal static void ClearPushed() => pushed.Clear();
 
-		/// <summary>The next line, or null at the end of the input.</summary>
-		public static string ReadLine() => pushed.Count > 0 ? pushed.Dequeue() : In.ReadLine();
+		/// <summary>While set, the pushed answers wait and lines come from the script.</summary>
+		internal static bool Held;
+
+		/// <summary>The next line, or null at the end of the input; `#` lines of the script are comments.</summary>
+		public static string ReadLine()
+		{
+			if (pushed.Count > 0 && !Held) return pushed.Dequeue();
+			var line = In.ReadLine();
+			while (line != null && line.TrimStart().StartsWith("#")) line = In.ReadLine();
+			return line;
+		}
 
 		/// <summary>Prints the prompt, reads the answer and echoes it; null (Cancel) for *cancel* or the end of the input.</summary>
 		public static string Ask(string prompt)
@@ -34,7 +43,11 @@ namespace Hosting
 			return s.Trim();
 		}
 
-		public static void Write(string s) { Out.Write(s); Out.Flush(); }
-		public static void WriteLine(string s) { Out.WriteLine(s); Out.Flush(); }
+		/// <summary>False while the last text printed ends within a line.</summary>
+		static bool atLineStart = true;
+		public static void Write(string s) { Out.Write(s); Out.Flush(); if (!string.IsNullOrEmpty(s)) atLineStart = s.EndsWith("\n"); }
+		public static void WriteLine(string s) { Out.WriteLine(s); Out.Flush(); atLineStart = true; }
+		/// <summary>Ends the line in progress, if any.</summary>
+		public static void NewLine() { if (!atLineStart) WriteLine(""); }
 	}
 }

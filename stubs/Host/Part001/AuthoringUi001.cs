@@ -237,3 +237,6 @@ namespace Hosting
 		}
 	}
 }
+
+// A namespace that part 001 imports and takes nothing from (a namespace of another assembly is seen through its types).
+namespace Autodesk.AutoCAD.Internal.Windows { static class Imported { } }

@@ -23,3 +23,7 @@ namespace Autodesk.AutoCAD.Internal
 		}
 	}
 }
+
+// Namespaces that part 003 imports and takes nothing from (a namespace of another assembly is seen through its types).
+namespace Autodesk.AutoCAD.Internal.Windows.Utility { static class Imported { } }
+namespace Autodesk.AutoCAD.Windows.Data { static class Imported { } }

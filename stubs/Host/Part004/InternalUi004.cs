@@ -82,12 +82,12 @@ namespace Autodesk.AutoCAD.Internal
 		public static string GetImageFileExtensions() => "bmp;jpg;jpeg;png;tif;tiff;gif";
 
 		/// <summary>The host's file dialog: prints its caption and filter, reads a path (several separated by |) from
-		/// the script. Enter or *cancel* is Cancel (null). The filter index stays as the caller set it.</summary>
+		/// the script and gives it as a full path. Enter or *cancel* is Cancel (null). The filter index stays as the caller set it.</summary>
 		public static string[] GetOpenFilesResult(PromptOpenFileOptions options, string[] initialExtensions)
 		{
 			var answer = Script.Ask("[file dialog " + options.DialogCaption + "] " + options.Filter + "\nFile name: ");
 			if (string.IsNullOrEmpty(answer)) return null;
-			return answer.Split('|').Select(f => f.Trim().Trim('"')).ToArray();
+			return answer.Split('|').Select(f => Path.GetFullPath(f.Trim().Trim('"'))).ToArray();
 		}
 
 		/// <summary>True for a readable file that starts like a BMP, JPEG, PNG, GIF or TIFF image.</summary>
