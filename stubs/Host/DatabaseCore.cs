@@ -115,11 +115,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			try { DrawingFile.Read(this, File.ReadAllLines(fileName)); }
 			catch (System.Exception e) when (!(e is AcException)) { throw new AcException(ErrorStatus.DwgNotRecoverable, e.Message); }
 			filename = Path.GetFullPath(fileName);
-			ResolveXrefs(new HashSet<string>(StringComparer.OrdinalIgnoreCase) { filename });
+			ResolveXrefs(new Dictionary<string, Database>(StringComparer.OrdinalIgnoreCase) { [filename] = this });
 		}
 
 		/// <summary>Loads each xref block's drawing (relative to this file) and sets its status.</summary>
-		void ResolveXrefs(HashSet<string> seen)
+		void ResolveXrefs(Dictionary<string, Database> seen)
 		{
 			foreach (var btr in objects.Values.OfType<BlockTableRecord>().Where(b => b.IsFromExternalReference && !b.IsErased))
 			{
@@ -131,12 +131,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 				else
 				{
 					var full = Path.GetFullPath(path);
-					var x = new Database(false, true);
-					if (seen.Add(full))
+					if (!seen.TryGetValue(full, out var x))
 					{
-						x.objects.Clear(); DrawingFile.Read(x, File.ReadAllLines(full)); x.filename = full; x.ResolveXrefs(seen);
+						try { x = new Database(false, true); x.objects.Clear(); DrawingFile.Read(x, File.ReadAllLines(full)); x.filename = full; }
+						catch (System.Exception) { x = null; }
+						seen[full] = x; x?.ResolveXrefs(seen);
 					}
-					btr.xrefDb = x; btr.xrefStatus = XrefStatus.Resolved;
+					btr.xrefDb = x; btr.xrefStatus = x == null ? XrefStatus.Unresolved : XrefStatus.Resolved;
 				}
 			}
 		}
@@ -145,12 +146,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		{
 			var g = new XrefGraph();
 			g.nodes.Add(new XrefGraphNode { Name = Path.GetFileNameWithoutExtension(filename), Database = this, XrefStatus = XrefStatus.Resolved });
+			var walked = new HashSet<Database> { this };
 			void Walk(Database d)
 			{
 				foreach (var btr in d.objects.Values.OfType<BlockTableRecord>().Where(b => b.IsFromExternalReference && !b.IsErased))
 				{
 					g.nodes.Add(new XrefGraphNode { BlockTableRecordId = btr.ObjectId, Name = btr.Name, Database = btr.xrefDb, XrefStatus = btr.XrefStatus });
-					if (btr.xrefDb != null) Walk(btr.xrefDb);
+					if (btr.xrefDb != null && walked.Add(btr.xrefDb)) Walk(btr.xrefDb);
 				}
 			}
 			Walk(this);
