@@ -63,6 +63,7 @@ namespace Hosting
 				var link = (DataLink)id.GetObject(OpenMode.ForRead);
 				try { files.AddRange(link.GetSourceFiles(DataLinkGetSourceContext.Etransmit).Cast<string>()); }
 				catch (DataAdapterSourceFilesException e) { Script.WriteLine("Data link " + link.Name + ": " + e.ErrorStatus + " " + string.Join(", ", e.SourceFiles.Cast<string>())); }
+				catch (System.Exception e) { Script.WriteLine("Data link " + link.Name + ": " + Describe(e)); }
 			}
 			foreach (var f in files.Distinct(StringComparer.OrdinalIgnoreCase))
 			{
