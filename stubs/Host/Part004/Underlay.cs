@@ -423,12 +423,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 			clipBoundary = points.ToList();
 		}
 
-		/// <summary>The polyline's vertices, taken into underlay space, become the boundary and clipping is on.</summary>
+		/// <summary>The polyline's vertices, taken into underlay space and clamped to the item's extents, become the boundary and clipping is on.</summary>
 		public void GenerateClipBoundaryFromPline(ObjectId polylineId)
 		{
 			var pline = db.Lookup(polylineId.OldId) as Polyline ?? throw new AcException(ErrorStatus.WrongObjectType);
 			var toUnderlay = Transform.Inverse();
-			var pts = Enumerable.Range(0, pline.NumberOfVertices).Select(i => pline.GetPoint3dAt(i).TransformBy(toUnderlay)).Select(p => new Point2d(p.X, p.Y)).ToList();
+			var ext = Definition?.UnderlayItem?.Extents ?? new Extents2d(0, 0, 1, 1);
+			var pts = Enumerable.Range(0, pline.NumberOfVertices).Select(i => pline.GetPoint3dAt(i).TransformBy(toUnderlay))
+				.Select(p => new Point2d(Math.Min(Math.Max(p.X, ext.MinPoint.X), ext.MaxPoint.X), Math.Min(Math.Max(p.Y, ext.MinPoint.Y), ext.MaxPoint.Y))).ToList();
 			if (pts.Count > 1 && pts[0] == pts[pts.Count - 1]) pts.RemoveAt(pts.Count - 1);
 			if (SelfIntersecting(pts)) throw new AcException(ErrorStatus.InvalidInput);
 			if (pts.Count < 3 || Area(pts.ToArray()) < 1e-12) throw new AcException(ErrorStatus.InvalidExtents);
