@@ -180,7 +180,7 @@ namespace Autodesk.AutoCAD.MacroRecorder
 			if (Loaded) CurrentDocumentChanged?.Invoke(this, new DocumentEventArgs(id, GetDocumentData(doc)));
 		}
 
-		static readonly string[] own = { "ACTRECORD", "ACTSTOP", "ACTPLAY", "ACTRENAME", "ACTCLEAR" };
+		static readonly string[] own = { "ACTRECORD", "ACTSTOP", "ACTPLAY", "ACTRENAME", "ACTCLEAR", "NEW", "OPEN", "CLOSE" };
 
 		/// <summary>While recording: a new command node, fed with the command's answers as it reads them.</summary>
 		void CommandStarted(DocumentData data, string command)
