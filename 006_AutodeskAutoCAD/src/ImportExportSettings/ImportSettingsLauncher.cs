@@ -109,6 +109,7 @@ namespace Autodesk.AutoCAD.ImportExportSettings
             ValraTro.Properties.Settings.Default.ImportInitialDirectory = Path.GetDirectoryName(browseDialog1.FileName);
 
             StartupEnv.ThisProduct.zipInt = new ZipInterface();
+            StartupEnv.ThisProduct.m_zipExtractDir = ZipExtractUtil.ExtractDir;
             int result = StartupEnv.ThisProduct.zipInt.initZipExtraction(browseDialog1.FileName, StartupEnv.MigrationFolder);
 
             if (result < 0)
