@@ -11,18 +11,19 @@ namespace Tests
 {
 	public class Part006Tests
 	{
-		/// <summary>The product with a profile holding two values and a path to a file outside its folders.</summary>
+		/// <summary>The product with a profile holding two values and the plot-styles folder (with a plot style) that its
+		/// PrinterStyleSheetDir names.</summary>
 		static string Seed(SettingsProgram s)
 		{
 			s.Product();
 			s.Set(true, Root20 + @"\Profiles", "", "Mine");
 			s.Set(true, Root20 + @"\Profiles\Mine\General", "CursorSize", 5);
 			s.Set(true, Root20 + @"\Profiles\Mine\General", "Background", "Black");
-			string lin = s.Put("custom/my.lin", "*DASHED,my dashes\nA,.5,-.25\n");
-			s.Set(true, Root20 + @"\Profiles\Mine\General", "MyLinetypes", lin);
+			string ctb = s.Put(@"roaming20/Plotters\Plot Styles/mine.ctb", "ctb");
+			s.Set(true, Root20 + @"\Profiles\Mine\General", "PrinterStyleSheetDir", s.Put(@"roaming20/Plotters\Plot Styles"));
 			string wood = s.Put("roaming20/Support/wood.png", "png");
 			s.Put("roaming20/Support/MyFavorites.matlib", "<MaterialLibrary><Dependency>" + wood + "</Dependency></MaterialLibrary>");
-			return lin;
+			return ctb;
 		}
 
 		static string Export(SettingsProgram s, string zip) => s.Run("export", "OK\nFile name:=" + zip + "\nSave\nOK\n").Output;
@@ -39,17 +40,17 @@ namespace Tests
 		{
 			using (var s = new SettingsProgram())
 			{
-				string lin = Seed(s), zip = s.Put("out.zip");
+				string ctb = Seed(s), zip = s.Put("out.zip");
 				Export(s, zip);
 				var general = DataFile(zip).Root.Elements("RegistryNode").Single(n => ((string)n.Element("NodeName")).EndsWith(@"\Profiles\mine\general"));
 				Assert.Equal("5", general.Descendants("DWordValue").Single(v => (string)v.Element("Name") == "CursorSize").Element("Value").Value);
-				Assert.Equal(lin, general.Descendants("StringValue").Single(v => (string)v.Element("Name") == "MyLinetypes").Element("Files").Element("FileName").Value);
+				Assert.Equal(ctb, general.Descendants("StringValue").Single(v => (string)v.Element("Name") == "PrinterStyleSheetDir").Element("Files").Element("FileName").Value);
 				using (var z = ZipFile.OpenRead(zip))
-					foreach (var file in new[] { "custom/my.lin", "Support/MyFavorites.matlib", "Support/wood.png" })
+					foreach (var file in new[] { "Plotters/Plot Styles/mine.ctb", "Support/MyFavorites.matlib", "Support/wood.png" })
 						Assert.Contains(z.Entries, e => e.FullName.EndsWith(file));
 				// The export reads the live settings; it must not rewrite them.
 				Assert.Equal("5", s.Get(true, Root20 + @"\Profiles\Mine\General", "CursorSize"));
-				Assert.Equal(lin, s.Get(true, Root20 + @"\Profiles\Mine\General", "MyLinetypes"));
+				Assert.Equal(s.Put(@"roaming20/Plotters\Plot Styles"), s.Get(true, Root20 + @"\Profiles\Mine\General", "PrinterStyleSheetDir"));
 			}
 		}
 
@@ -78,15 +79,15 @@ namespace Tests
 		{
 			using (var s = new SettingsProgram())
 			{
-				string lin = Seed(s), zip = s.Put("out.zip");
+				string ctb = Seed(s), zip = s.Put("out.zip");
 				Export(s, zip);
 				s.Set(true, Root20 + @"\Profiles\Mine\General", "CursorSize", 9);
-				foreach (var file in new[] { lin, s.Put("roaming20/Support/MyFavorites.matlib"), s.Put("roaming20/Support/wood.png") })
+				foreach (var file in new[] { ctb, s.Put("roaming20/Support/MyFavorites.matlib"), s.Put("roaming20/Support/wood.png") })
 					File.Delete(file);
 				var (code, output) = s.Run("import", "File name:=" + zip + "\nOpen\nok\n");
 				Assert.Contains("[dialog Import settings] viewLog ok", output);
 				Assert.Equal("5", s.Get(true, Root20 + @"\Profiles\Mine\General", "CursorSize"));
-				Assert.True(File.Exists(lin) && File.Exists(s.Put("roaming20/Support/MyFavorites.matlib")) && File.Exists(s.Put("roaming20/Support/wood.png")));
+				Assert.True(File.Exists(ctb) && File.Exists(s.Put("roaming20/Support/MyFavorites.matlib")) && File.Exists(s.Put("roaming20/Support/wood.png")));
 			}
 		}
 

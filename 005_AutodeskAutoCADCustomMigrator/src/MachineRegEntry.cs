@@ -137,7 +137,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
         }
 
         /// <summary>On export: adds the files that go with the current value to the package and records them.
-        /// These are the files the live entry lists for the value, and the file the value names when it is one.</summary>
+        /// These are the files the live entry lists for the value.</summary>
         internal override void CopyFiles(ProfileMigrator caller, RegValuePair sourceValue, StringCollection sc)
         {
             RegValuePair pair = Values.FindWithName(currentValueName);
@@ -147,8 +147,6 @@ namespace Autodesk.AutoCAD.CustomMigrator
             var live = new MigrateRegEntry(caller.SrcProdInfo.m_regRootKey + relative, caller.SrcProdInfo);
             live.SetCurrentValue(currentValueName, pair.Value);
             StringCollection files = live.GetFiles(caller, caller.ProfileName);
-            if (CurrentValType == ValType.String && File.Exists(StringVal) && !files.Contains(StringVal))
-                files.Add(StringVal);
             foreach (string file in files)
             {
                 if (!caller.IncludeNetworkedFiles && MigUtil.IsNetworkPath(file))
