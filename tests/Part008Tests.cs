@@ -300,14 +300,16 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Laydel_Dialog_DeletesTheLayersChosenInThePicker_WhichBarsLockedLayers()
+		public void Laydel_Dialog_DeletesTheLayersChosenInThePicker_WhichBarsLockedAndHiddenLayers()
 		{
 			var d = new Drawing008();
-			d.With(t => { ((LayerTableRecord)t.GetObject(d.B, OpenMode.ForWrite)).IsLocked = true; return 0; });
-			var o = d.Run("LAYDEL\nN\nListBox_Layers=B\nListBox_Layers=A\nButton_OK\n");
+			var h = d.AddLayer("H"); var onH = d.AddLine("H", 30);
+			d.With(t => { ((LayerTableRecord)t.GetObject(d.B, OpenMode.ForWrite)).IsLocked = true; ((LayerTableRecord)t.GetObject(h, OpenMode.ForWrite)).IsHidden = true; return 0; });
+			var o = d.Run("LAYDEL\nN\nListBox_Layers=B\nListBox_Layers=H\nListBox_Layers=A\nButton_OK\n");
 			Assert.Contains("[dialog] no item B", o);
+			Assert.Contains("[dialog] no item H", o);
 			Assert.True(d.A.IsErased && d.Ent(d.LineA).IsErased);
-			Assert.False(d.B.IsErased);
+			Assert.False(d.B.IsErased || d.Ent(onH).IsErased);
 		}
 
 		[Fact]

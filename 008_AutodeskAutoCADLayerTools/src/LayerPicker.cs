@@ -113,8 +113,8 @@ namespace Autodesk.AutoCAD.LayerTools
                     continue;
                 LayerTableRecord ltr = (LayerTableRecord)m_trans.GetObject(id, OpenMode.ForRead);
                 string name = ltr.Name;
-                // Layers of external references ('|' names) are never offered.
-                if (name.IndexOf('|') != -1)
+                // Layers of external references ('|' names) and hidden layers are never offered.
+                if (name.IndexOf('|') != -1 || ltr.IsHidden)
                     continue;
                 if (m_disableSpecial && (name == "0" || string.Compare(name, clayer, true) == 0 || ltr.IsLocked))
                     continue;
