@@ -171,12 +171,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AClashingNameIsAskedForAgain()
+		public void AClashingNameIsAskedForAgain_ANameHoldingTheSeparatorIsNotTaken()
 		{
 			Directory.CreateDirectory(Path.Combine(dir, "sub"));
 			File.Copy(Path.Combine(dir, "plan.pdf"), Path.Combine(dir, "sub", "plan.pdf"));
 			AttachPdfPage1();
-			string output = Run("PDFATTACH\nDIR/sub/plan.pdf\ntextBoxKey=floor\nbuttonOK\nbtn_ok\n0,0\n\n");
+			string output = Run("PDFATTACH\nDIR/sub/plan.pdf\ntextBoxKey=upper-x\nbuttonOK\ntextBoxKey=floor\nbuttonOK\nbtn_ok\n0,0\n\n");
 			Assert.Contains("[dialog Duplicate PDF Name]", output);
 			Assert.Equal(new[] { "floor-1", "plan-1" }, DefinitionKeys(typeof(PdfDefinition)).OrderBy(k => k));
 		}

@@ -32,8 +32,8 @@ namespace Autodesk.AutoCAD.Underlay
 
         private void textBoxKey_TextChanged(object sender, EventArgs e)
         {
-            // A blank name cannot become a dictionary key.
-            buttonOK.Enabled = Key.Length > 0;
+            // A blank name cannot become a dictionary key, nor can a name holding the sheet key separator.
+            buttonOK.Enabled = Key.Length > 0 && Key.IndexOf(LocalResources.GetString("IDS_SHEETKEYSEPARATOR")) < 0;
         }
 
         private void InitializeComponent()
