@@ -111,6 +111,9 @@ namespace Tests
 			Assert.Equal("plan-1", r.Name);
 			Db.SaveAs(Path.Combine(dir, "saved.dwg"), DwgVersion.Current);
 			Assert.Contains("PdfReference", File.ReadAllText(Path.Combine(dir, "saved.dwg")));
+			// the dash form finds the same file and page (stored with a relative path) and reuses the definition
+			Run("-PDFATTACH\nDIR/plan.pdf\n1\n5,5\n1\n0\n");
+			Assert.Equal(new[] { "plan-1" }, DefinitionKeys(typeof(PdfDefinition)));
 		}
 
 		[Fact]

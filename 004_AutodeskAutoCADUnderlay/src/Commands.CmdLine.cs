@@ -83,6 +83,7 @@ namespace Autodesk.AutoCAD.Underlay
                 return false;
             }
             CurrentCmdFileType = fileType;
+            file = Path.GetFullPath(file);
 
             UnderlaySheets sheets = AttachUnderlayDialog.GetSheets(file, host, desc, false, false);
             if (sheets == null)
@@ -165,7 +166,7 @@ namespace Autodesk.AutoCAD.Underlay
             for (int n = 1; dict.Contains(key); n++)
             {
                 UnderlayDefinition existing = (UnderlayDefinition)trans.GetObject(dict.GetAt(key), OpenMode.ForRead);
-                if (String.Compare(existing.SourceFileName, file, true) == 0 && existing.Loaded)
+                if (String.Compare(existing.ActiveFileName, file, true) == 0 && existing.Loaded)
                     return key;
                 key = SymbolUtilityServices.RepairSymbolName(baseKey + "_" + n + separator + item.Name, false);
             }
