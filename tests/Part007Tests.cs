@@ -196,6 +196,7 @@ namespace Tests
 			t.Columns.Add("Count", typeof(int));
 			t.Rows.Add("A", 1);
 			t.Rows.Add("B", 2);
+			t.Rows.Add("", 3);
 			return t;
 		}
 
@@ -216,7 +217,7 @@ namespace Tests
 			var dir = HostFixture.TempDir();
 			var tab = Path.Combine(dir, "out.txt");
 			AdoOutput.SaveDataTableToFile(tab, Sample(), AdoOutput.OutputType.tabAnsi);
-			Assert.Equal("A\t1", File.ReadAllLines(tab)[1]);
+			Assert.Equal(new[] { "Name\tCount", "A\t1", "B\t2", "\t3" }, File.ReadAllLines(tab));
 			var xml = Path.Combine(dir, "out.xml");
 			AdoOutput.SaveDataTableToFile(xml, Sample(), AdoOutput.OutputType.xml);
 			Assert.Contains("<T>\r\n    <Name>B</Name>\r\n    <Count>2</Count>".Replace("\r\n", Environment.NewLine), File.ReadAllText(xml));

@@ -426,7 +426,7 @@ namespace Autodesk.AutoCAD.DataExtraction
                 System.Text.StringBuilder builder = new System.Text.StringBuilder(512);
                 foreach (DataColumn dc in dt.Columns)
                 {
-                    if (builder.Length > 0)
+                    if (dc.Ordinal > 0)
                     {
                         builder.AppendFormat("{0}{1}", csvDelimiter, dc.ColumnName);
                     }
@@ -453,7 +453,7 @@ namespace Autodesk.AutoCAD.DataExtraction
 
                     foreach (DataColumn dc in dt.Columns)
                     {
-                        if (builder.Length > 0)
+                        if (dc.Ordinal > 0)
                         {
                             builder.AppendFormat("{0}{1}", csvDelimiter, dr[dc].ToString());
                         }
