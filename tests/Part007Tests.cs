@@ -31,6 +31,14 @@ namespace Tests
 			return (dir, table);
 		}
 
+		/// <summary>Adds a live folder sub (holding b.dwg, without doors) to doors.dxe.</summary>
+		static void AddLiveFolder(string dir)
+		{
+			Directory.CreateDirectory(Path.Combine(dir, "sub"));
+			WriteParts(Path.Combine(dir, "sub", "b.dwg"), 1);
+			File.AppendAllText(Path.Combine(dir, "doors.dxe"), "Folder\tsub\t*.dwg\t0\t1\t1\n");
+		}
+
 		static Database Db => Application.DocumentManager.MdiActiveDocument.Database;
 		const string UpdateAll = "DATALINKUPDATE\n\nALL\n\n";
 
@@ -134,14 +142,16 @@ namespace Tests
 		public void QSave_UpdatesOutdatedTables(int dxEval, string answer, bool asks, bool updates)
 		{
 			var (dir, table) = Setup();
+			AddLiveFolder(dir);
 			var output = Hosting.Host.Execute("SETVAR DXEVAL " + dxEval + "\nQSAVE\n" + answer + "\n");
 			Assert.Equal(asks, output.Contains("[task dialog AcDxOutdatedTable]"));
 			var saved = new Database(false, true);
 			saved.ReadDwgFile(Path.Combine(dir, "report.dwg"), FileOpenMode.OpenForReadAndAllShare, false, "");
 			Assert.Equal(updates ? Filled : new[] { "" }, Rows(saved, table));
-			// After the save the .dxe keeps the listed drawings' times, so they count as up to date.
-			var dxe = File.ReadAllText(Path.Combine(dir, "doors.dxe"));
-			Assert.Equal(updates, !dxe.Contains(Old.ToString("o").Substring(0, 10)));
+			// After the save the .dxe keeps the times of the listed and the live folder's drawings, so they count as up to date.
+			var files = DxExtractionSettings.FromFile(Path.Combine(dir, "doors.dxe")).DrawingDataExtractor.Settings.DrawingList.GetAllFiles(dir);
+			Assert.Equal(3, files.Count);
+			Assert.Equal(updates, files.All(f => f.LastWriteTime >= File.GetLastWriteTimeUtc(f.Resolve(dir))));
 		}
 
 		[Fact]
@@ -167,8 +177,9 @@ namespace Tests
 		public void SourceFiles_AreTheDxeAndItsDrawings()
 		{
 			var (dir, _) = Setup(dxe: "doors.dxe");
+			AddLiveFolder(dir);
 			var output = Hosting.Host.Execute("ETRANSMIT " + Path.Combine(dir, "out") + "\n");
-			Assert.Equal(new[] { "doors.dxe", "first.dwg", "report.dwg", "second.dwg" },
+			Assert.Equal(new[] { "b.dwg", "doors.dxe", "first.dwg", "report.dwg", "second.dwg" },
 				Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName).OrderBy(f => f));
 			var link = (DataLink)Db.DataLinkManager.GetDataLinks()[0].GetObject(OpenMode.ForRead);
 			Assert.Equal(new[] { "doors.dxe" }, link.GetSourceFiles(DataLinkGetSourceContext.OrignalPath).Cast<string>());

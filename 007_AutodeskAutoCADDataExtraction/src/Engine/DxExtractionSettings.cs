@@ -52,7 +52,7 @@ namespace Autodesk.AutoCAD.DataExtraction
     public IDxOutputSettings OutputSettings { get; set; }
     public WizardSettings WizardSettings { get { return m_wizard; } }
 
-    /// <summary>Reads a .dxe file.</summary>
+    /// <summary>Reads a .dxe file; the matching drawings of a live folder join its selected files.</summary>
     public static IDxExtractionSettings FromFile(string filename)
     {
       FileInfo fi = new FileInfo(filename);
@@ -61,6 +61,7 @@ namespace Autodesk.AutoCAD.DataExtraction
       es.m_timestamp = fi.LastWriteTimeUtc;
       es.m_filesize = fi.Length;
       es.Read(File.ReadAllLines(fi.FullName, Encoding.UTF8));
+      es.m_extractor.Settings.DrawingList.GetAllFiles(fi.FullName);
       return es;
     }
 

@@ -65,9 +65,12 @@ namespace Autodesk.AutoCAD.DataExtraction
     public bool UsingWildcard { get; set; }
     public bool LiveFolder { get; set; }
 
-    /// <summary>The folder's drawings: the selected ones, plus (live folder) the matching files not unselected.</summary>
+    /// <summary>The folder's drawings: the selected ones, plus (live folder) the matching files not unselected,
+    /// which join the selected ones so that their times are kept like theirs. rootdir is a folder or a file in it.</summary>
     internal List<IDxFileReference> GetFiles(string rootdir)
     {
+      if (File.Exists(rootdir))
+        rootdir = System.IO.Path.GetDirectoryName(rootdir);
       List<IDxFileReference> files = new List<IDxFileReference>(SelectedFiles);
       if (!LiveFolder)
         return files;
@@ -84,9 +87,9 @@ namespace Autodesk.AutoCAD.DataExtraction
       foreach (string file in Directory.GetFiles(dir, pattern, opt))
       {
         if (known.Add(System.IO.Path.GetFullPath(file)))
-          files.Add(new DxFileReference(System.IO.Path.GetFullPath(file), DateTime.MinValue));
+          SelectedFiles.Add(new DxFileReference(System.IO.Path.GetFullPath(file), DateTime.MinValue));
       }
-      return files;
+      return new List<IDxFileReference>(SelectedFiles);
     }
 
     public IEnumerator<FileInfo> GetEnumerator(string rootdir)
