@@ -111,6 +111,9 @@ namespace Tests
 			Assert.Equal("plan-1", r.Name);
 			Db.SaveAs(Path.Combine(dir, "saved.dwg"), DwgVersion.Current);
 			Assert.Contains("PdfReference", File.ReadAllText(Path.Combine(dir, "saved.dwg")));
+			// the dash form finds the same file and page (stored with a relative path) and reuses the definition
+			Run("-PDFATTACH\nDIR/plan.pdf\n1\n5,5\n1\n0\n");
+			Assert.Equal(new[] { "plan-1" }, DefinitionKeys(typeof(PdfDefinition)));
 		}
 
 		[Fact]
@@ -171,12 +174,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AClashingNameIsAskedForAgain()
+		public void AClashingNameIsAskedForAgain_ANameHoldingTheSeparatorIsNotTaken()
 		{
 			Directory.CreateDirectory(Path.Combine(dir, "sub"));
 			File.Copy(Path.Combine(dir, "plan.pdf"), Path.Combine(dir, "sub", "plan.pdf"));
 			AttachPdfPage1();
-			string output = Run("PDFATTACH\nDIR/sub/plan.pdf\ntextBoxKey=floor\nbuttonOK\nbtn_ok\n0,0\n\n");
+			string output = Run("PDFATTACH\nDIR/sub/plan.pdf\ntextBoxKey=upper-x\nbuttonOK\ntextBoxKey=floor\nbuttonOK\nbtn_ok\n0,0\n\n");
 			Assert.Contains("[dialog Duplicate PDF Name]", output);
 			Assert.Equal(new[] { "floor-1", "plan-1" }, DefinitionKeys(typeof(PdfDefinition)).OrderBy(k => k));
 		}
