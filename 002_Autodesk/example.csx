@@ -1,5 +1,5 @@
 // Part 002 example (a C# script for Mono's csharp, run in the build's bin folder; see the README):
-//   csharp -r:./Host.exe -r:./ExportLayout.dll ../../../002_Autodesk/example.csx
+//   csharp -r:./Host.exe -r:./ExportLayout.dll ../../002_Autodesk/example.csx
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ExportLayout;
 using Autodesk.AutoCAD.ExportLayout.Wrappers;
