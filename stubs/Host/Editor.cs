@@ -574,8 +574,7 @@ namespace Autodesk.AutoCAD.EditorInput
 		public PromptSelectionResult GetSelection(PromptSelectionOptions o, SelectionFilter filter)
 		{
 			// A command that uses the pick-first set takes it (once) without prompting.
-			if (Host.Commands.TryGetValue(Document.CommandInProgress ?? "", out var cm) && cm.GetCustomAttributes(typeof(Autodesk.AutoCAD.Runtime.CommandMethodAttribute), false).Cast<Autodesk.AutoCAD.Runtime.CommandMethodAttribute>()
-				.Any(c => string.Equals(c.GlobalName, Document.CommandInProgress, StringComparison.OrdinalIgnoreCase) && (c.Flags & Autodesk.AutoCAD.Runtime.CommandFlags.UsePickSet) != 0))
+			if (Host.InProgressHas(Document, Autodesk.AutoCAD.Runtime.CommandFlags.UsePickSet))
 			{
 				var pickFirst = SelectImplied().Value?.GetObjectIds().Where(id => filter == null || filter.Matches((Entity)Document.Database.Lookup(id.OldId))).ToArray();
 				implied = null;

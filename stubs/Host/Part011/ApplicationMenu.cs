@@ -82,8 +82,7 @@ public static partial class Module1
 	public static int GetDocumentState(Document doc, bool ignoreTransparent)
 	{
 		if (doc == null || string.IsNullOrEmpty(doc.CommandInProgress)) return 0;
-		if (ignoreTransparent && Host.Commands.TryGetValue(doc.CommandInProgress, out var m)
-			&& m.GetCustomAttributes(typeof(CommandMethodAttribute), false).Cast<CommandMethodAttribute>().Any(c => (c.Flags & CommandFlags.Transparent) != 0))
+		if (ignoreTransparent && Host.InProgressHas(doc, CommandFlags.Transparent))
 			return 0;
 		return 1;
 	}
