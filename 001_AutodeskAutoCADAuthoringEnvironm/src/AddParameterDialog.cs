@@ -343,7 +343,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment {
                 EvalGraph graph = (EvalGraph)trans.GetObject(mBlockTable.OwnerId, OpenMode.ForRead);
                 Array nodes = graph.GetAllNodes();
                 foreach (uint nodeId in nodes) {
-                    using (DBObject obj = graph.GetNode(nodeId, OpenMode.ForWrite, trans)) {
+                    using (DBObject obj = graph.GetNode(nodeId, OpenMode.ForRead, trans)) {
                         BlockParameter blockParameter = obj as BlockParameter;
                         if (null == blockParameter)
                             continue;
@@ -502,10 +502,11 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment {
                 RegistryKey myRegKey = Registry.CurrentUser;
                 // CreateSubKey opens the key or creates it, so the first save on a new profile
                 // does not fail on a missing key.
-                RegistryKey dlgRegKey = myRegKey.CreateSubKey(sPath);
-                string data = string.Format("{0},{1},{2},{3}", this.DesktopBounds.Left, this.DesktopBounds.Top, this.DesktopBounds.Width, this.DesktopBounds.Height);
-                dlgRegKey.SetValue(RegistryKeys.DialogRectangle, data);
-                dlgRegKey.SetValue(RegistryKeys.ColumnWidths, GetColumnWidths());
+                using (RegistryKey dlgRegKey = myRegKey.CreateSubKey(sPath)) {
+                    string data = string.Format("{0},{1},{2},{3}", this.DesktopBounds.Left, this.DesktopBounds.Top, this.DesktopBounds.Width, this.DesktopBounds.Height);
+                    dlgRegKey.SetValue(RegistryKeys.DialogRectangle, data);
+                    dlgRegKey.SetValue(RegistryKeys.ColumnWidths, GetColumnWidths());
+                }
 
                 // Stores the radio choice in the static field only, so it lasts for the process
                 // and is not written to the registry; 1 means output, 0 means input.
@@ -530,7 +531,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment {
                 sPath += "\\";
                 sPath += msRegistryKeyName;
                 RegistryKey myRegKey = Registry.CurrentUser;
-                RegistryKey dlgRegKey = myRegKey.OpenSubKey(sPath);
+                using (RegistryKey dlgRegKey = myRegKey.OpenSubKey(sPath)) {
                 if( null == dlgRegKey )
                     return;
 
@@ -553,6 +554,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment {
                 // parsing.
                 if( sWidths.Length > 0 )
                     this.SetColumnWidths( sWidths );
+                }
 
             } catch (System.Security.SecurityException )
             {
