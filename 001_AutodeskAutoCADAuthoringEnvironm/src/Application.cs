@@ -37,9 +37,11 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
         public static bool InvokeLookupDialog(ObjectId lookupActionId)
         {
-            LookupDialog dlg = new LookupDialog(lookupActionId);
-            DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
-            return (res == DialogResult.OK);
+            using (LookupDialog dlg = new LookupDialog(lookupActionId))
+            {
+                DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                return (res == DialogResult.OK);
+            }
         }
 
         public static bool InvokeBTableDialog(ObjectId tableId)
@@ -63,8 +65,10 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         tr.Commit();
                         return false;
                     }
-                    BlockPropertiesTableDialog dlg = new BlockPropertiesTableDialog(table, true, table.DefaultActiveRowIndex, true);
-                    res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                    using (BlockPropertiesTableDialog dlg = new BlockPropertiesTableDialog(table, true, table.DefaultActiveRowIndex, true))
+                    {
+                        res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                    }
                 }
                 // Only OK keeps the dialog's edits. Any other result aborts and rolls them back.
                 if (res == DialogResult.OK)
@@ -77,7 +81,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         
         /// <summary>
         /// This is the same as InvokeBTableDialog, except the caller supplies the last dialog
-        /// argument and the dialog is disposed after it closes.
+        /// argument.
         /// </summary>
         public static bool InvokeBTableDialog3(ObjectId tableId, bool bNew)
         {
@@ -117,11 +121,13 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         {
             using (table)
             {
-                BlockPropertiesTableDialog dlg = new BlockPropertiesTableDialog(table, false, activeRow, true);
-                DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
-                if (res != DialogResult.OK)
-                    return -1;
-                return dlg.ActiveRowIndex;
+                using (BlockPropertiesTableDialog dlg = new BlockPropertiesTableDialog(table, false, activeRow, true))
+                {
+                    DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
+                    if (res != DialogResult.OK)
+                        return -1;
+                    return dlg.ActiveRowIndex;
+                }
             }
         }
 
