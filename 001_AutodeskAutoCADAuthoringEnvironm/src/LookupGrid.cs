@@ -116,7 +116,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 		{
 			get
 			{
-				Graphics g = Graphics.FromHwnd(this.Handle);
+				using(Graphics g = Graphics.FromHwnd(this.Handle))
 				// Header height is the measured font height of the control's name plus 8 pixels of
 				// padding.
 				return (int) g.MeasureString(this.Name, this.HeaderFont).ToSize().Height + ColumnHeaderHeightOffset;
@@ -1048,6 +1048,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 				nColMaxWidth = Convert.ToInt32(Math.Ceiling(g.MeasureString(dgStyle.HeaderText, this.Font).Width));
 			}//else
 
+			g.Dispose();
 			return nColMaxWidth + nBorder;// width = max width + space for padding
 		}
 
@@ -1284,6 +1285,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 			{
 				Graphics g = Graphics.FromHwnd(this.Handle);
 				SizeF size = g.MeasureString(this.CaptionText, this.CaptionFont);
+				g.Dispose();
 				// Caption height is the measured text plus 6 pixels. It is 0 if measuring throws a
 				// SecurityException.
 				nCapHeight = size.ToSize().Height + CaptionHeightOffset;
