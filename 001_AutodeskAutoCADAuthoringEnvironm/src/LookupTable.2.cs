@@ -350,7 +350,7 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
             // True exactly while the value list is non-empty, because ConstraintType is derived
             // from the list.
             get
-                {return mConstraint.ConstraintType != Constraint.Type.None;}
+                {return mConstraint != null && mConstraint.ConstraintType != Constraint.Type.None;}
         }
 
         public Constraint Constraint
@@ -425,6 +425,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                     {
                         CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
                         System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+                        try
+                        {
                         foreach (ConstraintValue cv in mConstraint.List)
                         {
                             // Reals are matched numerically through Util.FuzzEqual and other types
@@ -459,7 +461,11 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                             }
                             
                         }
-                        System.Threading.Thread.CurrentThread.CurrentCulture = prevCulture;
+                        }
+                        finally
+                        {
+                            System.Threading.Thread.CurrentThread.CurrentCulture = prevCulture;
+                        }
                     }
 
                     // When nothing in the list matches, reals are still converted from canonical
@@ -861,8 +867,8 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         try {
                             // Numeric order differs from text order, e.g. "10" against "9.5" gives
                             // 1 here, while a string comparison would put "10" first.
-                            double val1_d = Convert.ToDouble(sVal1);
-                            double val2_d = Convert.ToDouble(sVal2);
+                            double val1_d = Convert.ToDouble(sVal1, CultureInfo.InvariantCulture);
+                            double val2_d = Convert.ToDouble(sVal2, CultureInfo.InvariantCulture);
                             return (val1_d < val2_d ? -1 :
                                             (val1_d > val2_d ? 1 : 0));
                         }
