@@ -228,6 +228,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LookupEditorInsertsSortsAndMovesRowsAfterAClearedRowIsDeleted()
+		{
+			var door = MakeDrawing();
+			BlookupTableSavesTheTableFilledInTheEditorScript(door);
+			Host.Execute("INVOKELOOKUPDIALOG " + door.Action + "\nInputGrid[select 0 0]\nInputGrid[menu 0,0]=Clear cell\nInputGrid[menu 0,0]=Delete row\n"
+				+ "InputGrid[menu 0,0]=Insert row\nInputGrid[0,0]=25\nOutputGrid[0,0]=Medium\nInputGrid[menu -1,0]=Sort\nInputGrid[select 0 0]\n"
+				+ "InputGrid[menu 0,0]=Move row down\nOkBtn\n");
+			var action = Get<BlockLookupAction>(door.Action);
+			Assert.Equal(new[] { "25", "20" }, Column(action, 0));
+			Assert.Equal(new[] { "Medium", "Large" }, Column(action, 1));
+		}
+
+		[Fact]
 		public void InvokeLookupDialogEditsTheSavedTable()
 		{
 			var door = MakeDrawing();

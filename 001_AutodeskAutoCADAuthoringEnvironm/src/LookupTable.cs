@@ -305,6 +305,8 @@ internal class LookupTable : DataTable {
                               }
                            } catch (FormatException) {
                               valErr = ValidationError.InvalidValueInInput;
+                           } catch (OverflowException) {
+                              valErr = ValidationError.InvalidValueInInput;
                            }
                         }
                      }
@@ -438,6 +440,10 @@ internal class LookupTable : DataTable {
              !IsUnmatchedRow(dataRow)  &&
              !IsInvertibleRow(dataRow)) {
             dataRow.Delete();
+            // A row made unchanged by DeleteContents would stay in Rows as Deleted; drop it.
+            if (dataRow.RowState == DataRowState.Deleted) {
+               dataRow.AcceptChanges();
+            }
          }
       }
    }
