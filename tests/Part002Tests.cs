@@ -68,9 +68,9 @@ namespace Tests
 			// two columns 5 wide, 1 apart: the pieces span 0..11
 			var text = new MText { Location = new Point3d(0, 10, 0), Width = 5, Height = 4, ColumnType = ColumnType.StaticColumns, ColumnCount = 2, ColumnGutter = 1 };
 			AssertBox(GeometricExtentsCalculator.GetGeometricExtents(Add(db, text)), 0, 6, 11, 10);
-			// the block's box (0,0)-(2,2) grown by 2 columns * 5 and 3 rows * 10
+			// the block's box (0,0)-(2,2) grown by the 1 further column * 5 and the 2 further rows * 10
 			var array = new MInsertBlock(Point3d.Origin, Block(db, "B", new Line(Point3d.Origin, new Point3d(2, 2, 0))), 2, 3, 5, 10);
-			AssertBox(GeometricExtentsCalculator.GetGeometricExtents(Add(db, array)), 0, 0, 12, 32);
+			AssertBox(GeometricExtentsCalculator.GetGeometricExtents(Add(db, array)), 0, 0, 7, 22);
 		}
 
 		[Fact]

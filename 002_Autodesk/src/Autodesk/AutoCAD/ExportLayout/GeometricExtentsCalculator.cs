@@ -31,15 +31,15 @@ namespace Autodesk.AutoCAD.ExportLayout
                 var cs3d = mtrx.CoordinateSystem3d;
                 var yAxis = cs3d.Yaxis;
                 var Yn = yAxis.GetNormal();
-                // The array spans Rows times RowSpacing along the block's Y axis, e.g. 3 rows at
-                // 10 units gives 30.
-                var ydist = blkRef.RowSpacing * blkRef.Rows;
+                // Beyond the first instance the array adds (Rows - 1) times RowSpacing along the
+                // block's Y axis, e.g. 3 rows at 10 units gives 20.
+                var ydist = blkRef.RowSpacing * (blkRef.Rows - 1);
                 // Scaling the unit axis keeps the offset in drawing units whatever scale the block
                 // transform carries.
                 var Yvec = ydist * Yn;
                 var xAxis = cs3d.Xaxis;
                 var Xn = xAxis.GetNormal();
-                var xdist = blkRef.ColumnSpacing * blkRef.Columns;
+                var xdist = blkRef.ColumnSpacing * (blkRef.Columns - 1);
                 var Xvec = xdist * Xn;
                 var vec = Xvec + Yvec;
                 // ExpandBy grows the box toward the far corner of the whole array, so one vector
