@@ -224,8 +224,8 @@ namespace Autodesk.AutoCAD.Underlay
       }
     } while (clipJig.PromptState != ClipJigState.Done);
 
-    // Only a cancel restores the old settings; an error leaves clipping and inversion off.
-    if (pr.Status == PromptStatus.Cancel)
+    // A cancel or an error restores the old settings.
+    if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
     {
       // function canceled, restore old settings
       m_Ref.IsClipped = bOldClipped;
