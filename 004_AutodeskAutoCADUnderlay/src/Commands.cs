@@ -139,10 +139,10 @@ namespace Autodesk.AutoCAD.Underlay
                                         ed.WriteMessage("\n" + LocalResources.GetString("ERR_MUSTSPECIFYINSERTION"));
                                 }
                                 while (pr.Status == PromptStatus.None);
-                                // On cancel the definition entry is removed from the dictionary so
-                                // no unreferenced definition is left behind. Processing then moves
-                                // on to the next sheet.
-                                if (pr.Status == PromptStatus.Cancel)
+                                // On cancel or error the definition entry is removed from the
+                                // dictionary so no unreferenced definition is left behind.
+                                // Processing then moves on to the next sheet.
+                                if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
                                 {
                                     underlayDict.Remove(param.Key);
                                     continue;
@@ -199,7 +199,7 @@ namespace Autodesk.AutoCAD.Underlay
                                     cursorBadge.RemoveSupplementalCursorImage(scaleDlgTooltipImage);
                                 }
                                 while (pr.Status == PromptStatus.Keyword);
-                                if (pr.Status == PromptStatus.Cancel)
+                                if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
                                 {
                                     underlayDict.Remove(param.Key);
                                     continue;
@@ -221,7 +221,7 @@ namespace Autodesk.AutoCAD.Underlay
                                 cursorBadge.AddSupplementalCursorImage((1 == NewRotationDirection) ? rotateCWDlgTooltipImage : rotateCCWDlgTooltipImage, 0);
                                 PromptResult pr = ed.Drag(attachJig);
                                 cursorBadge.RemoveSupplementalCursorImage((1 == NewRotationDirection) ? rotateCWDlgTooltipImage : rotateCCWDlgTooltipImage);
-                                if (pr.Status == PromptStatus.Cancel)
+                                if (pr.Status == PromptStatus.Cancel || pr.Status == PromptStatus.Error)
                                 {
                                     underlayDict.Remove(param.Key);
                                     continue;
@@ -829,7 +829,10 @@ namespace Autodesk.AutoCAD.Underlay
                 if (dialogKey == null)
                     return false;
 
-                dialogKey.SetValue(property, newValue);
+                using (dialogKey)
+                {
+                    dialogKey.SetValue(property, newValue);
+                }
                 return true;
             }
             catch (Exception)
@@ -860,7 +863,10 @@ namespace Autodesk.AutoCAD.Underlay
                 if (dialogKey == null)
                     return null;
 
-                return dialogKey.GetValue(property);
+                using (dialogKey)
+                {
+                    return dialogKey.GetValue(property);
+                }
             }
             catch (Exception)
             {
