@@ -394,6 +394,7 @@ namespace Autodesk.AutoCAD.Underlay
           imageRect.X += (CellSize.Width);
           indexRect.X += (CellSize.Width);
         }
+        brush.Dispose();
       }
       // Called in both modes after custom drawing so DrawItem handlers still run.
       base.OnDrawItem(e);
@@ -414,7 +415,7 @@ namespace Autodesk.AutoCAD.Underlay
       }
 
       // Column from the X pixel, e.g. X 0..61 gives 0, 62..123 gives 1, 124..185 gives 2.
-      int cellNo = (mouseLocation.X + CellSize.Width - 1) / CellSize.Width - 1;  // Which column did the click
+      int cellNo = mouseLocation.X / CellSize.Width;  // Which column did the click
       int sheetIndex = lbNo * LBSizeColumnsCount + cellNo;     // Find index to Sheet names using cell number
 
       // A point in an empty cell of the last row maps past the last sheet and gives -1.
