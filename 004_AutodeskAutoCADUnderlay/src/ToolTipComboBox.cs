@@ -104,6 +104,8 @@ namespace Autodesk.AutoCAD.Underlay
       IntPtr hDropDownList = GetDropDownHandle(this);
       if (IntPtr.Zero != hDropDownList)
       {
+        if (m_scListBox != null)
+          m_scListBox.ReleaseHandle();
         m_scListBox = new SubClassWnd(hDropDownList, true);
         m_scListBox.SubClassedWndProc += new SubClassWnd.SubClassWndProcEventHandler(this.DropDown_SubClassedWndProc);
       }
@@ -170,10 +172,11 @@ namespace Autodesk.AutoCAD.Underlay
         SubClassDropDown();
         foreach (object item in this.Items)
         {
-          if (null != item)
+          if (item is IToolTipItem)
             m_heightSum += ((IToolTipItem)item).Height;
         }
-        this.DropDownHeight = m_heightSum;
+        if (m_heightSum > 0)
+          this.DropDownHeight = m_heightSum;
       }
       base.OnDropDown(e);
     }
