@@ -53,10 +53,10 @@ namespace Autodesk.AutoCAD.Underlay
             string tmpStr = "";
             foreach (string extName in supportedExtensions)
             {
-                // Each extension becomes "|.ext" after the display name, and a trailing "||*.*"
-                // pair is appended, so the pipe-separated parts alternate between description and
-                // pattern.
-                tmpStr += "|." + extName;
+                // The display name and "|" come first, each extension becomes a "*.ext" pattern
+                // joined by ';', and a trailing "||*.*" pair is appended, so the pipe-separated
+                // parts alternate between description and pattern.
+                tmpStr += (tmpStr.Length == 0 ? displayName + "|" : ";") + "*." + extName;
             }
             tmpStr += "||*.*";
             m_fileFilter = tmpStr;
