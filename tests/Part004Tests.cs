@@ -354,6 +354,11 @@ namespace Tests
 			Assert.Equal(UnderlayLayerState.On, State(r, "Doors"));
 			Run("ULAYERS\ncomboBoxUnderlay=part-Main\nlayerListView[Walls]=false\nbuttonOK\n");
 			Assert.Equal(UnderlayLayerState.Off, State(InModel<DgnReference>().Single(), "Walls"));
+			// the filter typed for one underlay applies to the next one chosen
+			output = Run("ULAYERS\ncomboBoxUnderlay=part-Main\nlayerSearchBox=D*\ncomboBoxUnderlay=plan-1\nlayerListView[Walls]=true\nlayerListView[Doors]=false\nbuttonOK\n");
+			Assert.Contains("[dialog] no item Walls", output);
+			Assert.Equal(UnderlayLayerState.Off, State(r, "Walls"));
+			Assert.Equal(UnderlayLayerState.Off, State(r, "Doors"));
 		}
 
 		[Fact]

@@ -157,6 +157,9 @@ namespace Autodesk.AutoCAD.Underlay
                 {
                     this.layerSearchBox.Enabled = true;
                     this.labelNoLayers.Visible = false;
+                    string filterText = m_layerFilterMgr.FilterString;
+                    m_layerFilterMgr.Reset();
+                    m_layerFilterMgr.FilterLayers(filterText ?? String.Empty, m_curUnderlayRef);
                     UpdateLayersListView();
                 }
                 else
@@ -485,6 +488,7 @@ namespace Autodesk.AutoCAD.Underlay
             }
             if (this.m_curUnderlayRef != null)
             {
+                bool applied = false;
                 try
                 {
                     // The reference is opened for write in the dialog's transaction before any
@@ -515,6 +519,7 @@ namespace Autodesk.AutoCAD.Underlay
                                 // left On as it was opened.
                                 changeState = m_curUnderlayRef.LayersChangeState[j];
                                 m_curUnderlayRef.LayersChangeState[j] = !changeState;
+                                applied = true;
                                 // The underlay is redrawn and the screen updated for each toggle,
                                 // so the drawing shows the change while the dialog is still open.
                                 m_curUnderlayRef.UnderlayRef.Draw();
@@ -525,7 +530,13 @@ namespace Autodesk.AutoCAD.Underlay
                         }                        
                     }                   
                 }
-                catch { }
+                catch
+                {
+                    if (!applied)
+                    {
+                        e.NewValue = e.CurrentValue;
+                    }
+                }
             }            
         }
 
