@@ -108,6 +108,15 @@ namespace Autodesk.AutoCAD.Underlay
 
                     break;
 
+                case FileType.ekAdPointCloud:
+                    if (m_AdPointCloudExt == null)
+                        m_AdPointCloudExt = GetExtensionList(FileType.ekAdPointCloud);
+
+                    if (ContainExt(ext, m_AdPointCloudExt))
+                        return true;
+
+                    break;
+
                 // Image, all-DGN and all types accept any extension here.
                 case FileType.ekImage:
                     return true;
