@@ -115,6 +115,11 @@ namespace Autodesk.AutoCAD.CustomMigrator
 				m = string.Format(m, Path.GetFileName(FileName));
 				throw(exc2);
 			}
+			finally
+			{
+				if (fs != null)
+					fs.Close();
+			}
 			return true;
 		}
 
@@ -124,10 +129,12 @@ namespace Autodesk.AutoCAD.CustomMigrator
 			{
 				// FileMode.Create truncates an existing file, so a failed serialize can leave it
 				// partly written.
-				FileStream fs = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read);
+				using (FileStream fs = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read))
+				{
 				XmlSerializer xs = new DataFileParser(this);
 				xs.Serialize(fs, this);
 				fs.Close();
+				}
 				return true;
 			}
 			catch(IOException exc)
