@@ -127,9 +127,21 @@ namespace Autodesk.AutoCAD.CustomMigrator
             // file.
             if (destEncoding.GetPreamble().Length < 1 && srcEncoding.GetPreamble().Length > 0)
             {
-                destEncoding = srcEncoding;
-                ChangeFileEncoding(destFileName, destEncoding);
-                return false;
+                ChangeFileEncoding(destFileName, srcEncoding);
+                try
+                {
+                    using (StreamReader check = new StreamReader(destFileName, Encoding.Default))
+                    {
+                        check.Peek();
+                        if (check.CurrentEncoding.GetPreamble().Length > 0)
+                        {
+                            destEncoding = srcEncoding;
+                            return false;
+                        }
+                    }
+                }
+                catch (Exception) { }
+                return true;
             }
 
             return true;
