@@ -123,8 +123,8 @@ namespace Autodesk.AutoCAD.CustomMigrator
             string matLibBackupFolder = string.Empty;
 
             // Prefer to put a material mapping library in the same directory where my fav library is imported to.
-            if (ImportedPackage.MyFavMaterialLibrary != null)
-                matLibBackupFolder = ImportedPackage.MyFavMaterialLibrary.Path;
+            if (ImportedPackage.MyFavMaterialLibrary != null && !string.IsNullOrEmpty(ImportedPackage.MyFavMaterialLibrary.Path))
+                matLibBackupFolder = Path.GetDirectoryName(ImportedPackage.MyFavMaterialLibrary.Path);
             else
                 matLibBackupFolder = Path.GetDirectoryName(MatLibUtil.GetMyFavMatLib(LocalProduct.m_regRootKey));
 
@@ -206,12 +206,12 @@ namespace Autodesk.AutoCAD.CustomMigrator
 
             // Copy the material's dependency files to a sub-folder named "Material Dependency Files" in the same 
             // folder where the library is copied to.
-            string dependencyFileBackupFolder = Path.Combine(Path.GetDirectoryName(ret.Path), DependencyFileBackupFolder);
+            string dependencyFileBackupFolder = string.IsNullOrEmpty(ret.Path) ? string.Empty : Path.Combine(Path.GetDirectoryName(ret.Path), DependencyFileBackupFolder);
             ret.DependencyFiles = ImportDependencyFiles(sourceLib, dependencyFileBackupFolder);
 
             // If not all of the dependency files are imported successfully, the references to dependency files in the
             // material library should also be updated to the new locations.
-            if (!StringCollectionUtil.ContentEquals(sourceLib.DependencyFiles, ret.DependencyFiles, /*ignoreOrder=*/true))
+            if (!string.IsNullOrEmpty(ret.Path) && !StringCollectionUtil.ContentEquals(sourceLib.DependencyFiles, ret.DependencyFiles, /*ignoreOrder=*/true))
             {
                 MaterialLibraryParser.UpdateDependencyFiles(ret.Path, 
                     StringCollectionUtil.ToStringArray(sourceLib.DependencyFiles),
@@ -241,10 +241,11 @@ namespace Autodesk.AutoCAD.CustomMigrator
             }
 
             string targetFile;
+            int skipped = 0;
 
             for (int i = 0; i < sourceLib.DependencyFiles.Count; i++)
             {
-                targetFile = CopyFileToTargetLocation(sourceLib.DependencyFiles[i], result.ExtractedFiles[i], dependencyFileBackupFolder);
+                targetFile = CopyFileToTargetLocation(sourceLib.DependencyFiles[i], result.ExtractedFiles[i + skipped], dependencyFileBackupFolder);
 
                 if (!string.IsNullOrEmpty(targetFile))
                 {
@@ -256,6 +257,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
                     // at the next file at the same index.
                     sourceLib.DependencyFiles.RemoveAt(i);
                     i--;
+                    skipped++;
                 }
             }
 
