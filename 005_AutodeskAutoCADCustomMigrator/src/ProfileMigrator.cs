@@ -181,8 +181,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
 
 			// Read the migration file
 			XmlSerializer oXmlSerializer = new XmlSerializer(typeof(Migration));
-			// The reader is never closed, so the rules file stays open until the garbage collector
-			// finalizes it.
+			// The reader is closed once the rules file has been read, whether or not it parsed.
 			StreamReader fReader = new StreamReader(m_MigrationFileName);
 			Migration Mig;
 			try
@@ -197,6 +196,10 @@ namespace Autodesk.AutoCAD.CustomMigrator
 				Logger.Log2File(logMsg);
 				Logger.LogXMLElement(LogOperation.Registry, LogCategory.Error, logMsg);
 				return false;
+			}
+			finally
+			{
+				fReader.Close();
 			}
 
 			// Log file header
