@@ -57,6 +57,8 @@ namespace Autodesk.AutoCAD.CustomMigrator
             if (Caller.SrcProdInfo.m_migrationType == ProductInfo.MigrationType.Machine)
             {   // if source, then read from file
                 oSrcRegEntry = this._srcProd.GetRegEntryFromFile(this._srcProd.m_regRootKey + node);
+                if (oSrcRegEntry == null)
+                    return false;
             }
             else
             {
@@ -119,6 +121,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
             // An existing backup is never overwritten, so the first backup made is the one kept.
             if (hKey != null)
             {
+                hKey.Close();
                 return false;
             }
             // check that node to backup does exist
@@ -132,6 +135,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
             {
                 return false;
             }
+            hKey.Close();
 
             // Both entries use the destination product, so the backup is a copy within the
             // destination area, not a migration between products.
