@@ -239,13 +239,15 @@ namespace Autodesk.AutoCAD.ImportExportSettings
         {
             // The dialog receives the whole environment. IncludeNetworkFiles changes only when the
             // user presses OK.
-            ExportDialog exportDialog = new ExportDialog(StartupEnv);
-            exportDialog.BodyMessage.Text = String.Format(LocalResources.GetString("EXPORT_SETTINGS_BODY"), StartupEnv.ProductName);
-            DialogResult dr = exportDialog.ShowDialog();
-            if (dr != System.Windows.Forms.DialogResult.OK)
-                return false;
-            else
-                IncludeNetworkFiles = exportDialog.IncludeNetworkedFiles;
+            using (ExportDialog exportDialog = new ExportDialog(StartupEnv))
+            {
+                exportDialog.BodyMessage.Text = String.Format(LocalResources.GetString("EXPORT_SETTINGS_BODY"), StartupEnv.ProductName);
+                DialogResult dr = exportDialog.ShowDialog();
+                if (dr != System.Windows.Forms.DialogResult.OK)
+                    return false;
+                else
+                    IncludeNetworkFiles = exportDialog.IncludeNetworkedFiles;
+            }
             return true;
         }
 
