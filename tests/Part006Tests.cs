@@ -119,6 +119,7 @@ namespace Tests
 					var (code, output) = s.Run("import", "File name:=" + zip + "\nOpen\nOK\n");
 					Assert.DoesNotContain("viewLog", output);
 					Assert.Equal("5", s.Get(true, Root20 + @"\Profiles\Mine\General", "CursorSize"));
+					Assert.False(File.Exists(s.Put("roaming20/Migration/MigrationDataFile.xml")));
 				}
 				// The same package in the product's own language is taken.
 				s.Run("import", "File name:=" + PackageOf(s, "own.zip", Root20, "20.0", "409") + "\nOpen\nok\n");
@@ -138,6 +139,11 @@ namespace Tests
 				Export(s, zip);
 				Assert.Empty(DataFile(zip).Root.Elements("RegistryNode"));
 				Assert.Contains("ValraTro.xml cannot be read", File.ReadAllText(s.Put("roaming20/Migration/Migration.log")));
+				// Such a zip (no Profiles node) still imports its files.
+				File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ValraTro.xml"), Path.Combine(Path.GetDirectoryName(s.Program), "ValraTro.xml"), true);
+				File.Delete(s.Put("roaming20/Support/MyFavorites.matlib"));
+				s.Run("import", "File name:=" + zip + "\nOpen\nok\n");
+				Assert.True(File.Exists(s.Put("roaming20/Support/MyFavorites.matlib")));
 			}
 		}
 

@@ -161,6 +161,20 @@ namespace Autodesk.AutoCAD.ImportExportSettings
                 busyMsg = string.Format(LocalResources.GetString("ERROR_IMPORT_TYPE"),
                     StartupEnv.ProductName, StartupEnv.ThisProduct.m_version, StartupEnv.ThisProduct.m_languageTag);
                 MessageBox.Show(busyMsg, LocalResources.GetString("IMPORT_TITLE"));
+
+                StartupEnv.ThisProduct.zipInt.closeUnzip();
+
+                //clean up the temporary zipextract directory
+                if (System.IO.Directory.Exists(StartupEnv.ThisProduct.m_zipExtractDir))
+                {
+                    System.IO.Directory.Delete(StartupEnv.ThisProduct.m_zipExtractDir, true);
+                }
+
+                //Also cleanup the extracted data file as it's merely used when extracting the zip file
+                if (System.IO.File.Exists(StartupEnv.ThisProduct.dataFile.FileName))
+                {
+                    System.IO.File.Delete(StartupEnv.ThisProduct.dataFile.FileName);
+                }
                 return;
             }
             else
@@ -256,9 +270,8 @@ namespace Autodesk.AutoCAD.ImportExportSettings
             StartupEnv.Logger.LogXMLFinalize();
 
             //show the message and dialog
+            using (var log = new ImportDialog())
             {
-                var log = new ImportDialog();
-
                 if (bMigrateSuccess)
                 {
                     busyMsg = string.Format(LocalResources.GetString("IMPORT_LOG_LOCATION"), StartupEnv.Logger.XmlLogger.LogFile);
