@@ -140,6 +140,7 @@ namespace Autodesk.AutoCAD.ValraTro
             // Everything added to the container is disposed on every exit, including the early
             // return after a GDI+ failure. The helpers are added after GDI+, so their disposal is
             // tied to the same block.
+            bool bRet = true;
             using (var dc = new DisposableContainer())
             {
                 //Initialize Gdi
@@ -175,13 +176,13 @@ namespace Autodesk.AutoCAD.ValraTro
                 TargetHelper.IndexCatalogs();
 
                 //Migrate contents every tab
-                this.MigrateCatalogSet(SourceHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Content),
+                bRet = this.MigrateCatalogSet(SourceHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Content),
                         TargetHelper.Scheme.GetCatalogSet(CatalogTypeFlags.Content));
             }
 
-            // The result of MigrateCatalogSet is dropped here, so a save failure in one catalog
-            // still returns true from MigrateCore.
-            return true;
+            // The result of MigrateCatalogSet is returned here, so a save failure in one catalog
+            // returns false from MigrateCore.
+            return bRet;
         }
 
         /// <summary>
@@ -414,6 +415,7 @@ namespace Autodesk.AutoCAD.ValraTro
                             // goes on with the remaining catalogs.
                             LogHelper.LogError(LocalResources.GetString("ERROR_SAVE_CATALOG"), strTargetPath);
                             LogHelper.LogException(LocalResources.GetString("ERROR_SAVE_CATALOG"), strTargetPath);
+                            LogHelper.LogError("{0}", ex.ToString());
                             bRet = false;
                         }
 #pragma warning restore 0168
@@ -445,7 +447,7 @@ namespace Autodesk.AutoCAD.ValraTro
                 CatalogItem sourceChildItem = SourceHelper.GetItemByID(targetChildItem.ID, true);
 
                 //Validate the target
-                if (!TargetHelper.ValidateItem(targetItem, true))
+                if (!TargetHelper.ValidateItem(targetChildItem, true))
                 {
                     continue;
                 }
@@ -591,10 +593,9 @@ namespace Autodesk.AutoCAD.ValraTro
                             //Get next source sibling item that has a 
                             //corresponding target sibling item
                             int iTpTargetSiblingIndex = -1;
-                            // There is no break in the outer loop, so the index kept belongs to
-                            // the last later source sibling that has a target match. Only whether
-                            // a match exists decides between inserting and appending.
-                            for (int j = i + 1; j < sourceItem.ChildCount; j++)
+                            // The outer loop stops at the first later source sibling that has a
+                            // target match, and the new child is inserted before that match.
+                            for (int j = i + 1; j < sourceItem.ChildCount && iTpTargetSiblingIndex == -1; j++)
                             {
                                 for (int k = 0; k < targetItem.ChildCount; k++)
                                 {
@@ -608,7 +609,7 @@ namespace Autodesk.AutoCAD.ValraTro
 
                             if (iTpTargetSiblingIndex != -1)
                             {
-                                targetItem.InsertChild(i, targetChildItem);
+                                targetItem.InsertChild(iTpTargetSiblingIndex, targetChildItem);
                             }
                             else //Can't find such a sibling
                             {
