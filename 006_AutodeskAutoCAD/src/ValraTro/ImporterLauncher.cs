@@ -159,9 +159,15 @@ namespace Autodesk.AutoCAD.ValraTro
                     // The reader is opened only to take the product name from the extracted
                     // catalog. It is closed before anything else touches that file.
                     XmlTextReader myReader = new System.Xml.XmlTextReader(spatialCatalogFilename);
-                    // reclaim the name to just hold Product
-                    StartupEnv.ThisProduct.m_productName = DataFileReader.GetProductName(myReader);
+                    try
+                    {
+                        // reclaim the name to just hold Product
+                        StartupEnv.ThisProduct.m_productName = DataFileReader.GetProductName(myReader);
+                    }
+                    finally
+                    {
                     myReader.Close();                
+                    }
                     StartupEnv.Migrator.LogProductInfo(StartupEnv.ThisProduct);
                     // Compatibility is judged with the product name just read from the archive.
                     // Returning Failed from inside the try runs both finally blocks, so the final
