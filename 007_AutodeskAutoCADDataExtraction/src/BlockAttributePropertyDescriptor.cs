@@ -132,13 +132,15 @@ namespace Autodesk.AutoCAD.DataExtraction
                 List<string> tags = new List<string>(attribCollection.Count);
                 foreach (ObjectId attribId in attribCollection)
                 {
+                    if (!attribId.IsValid || attribId.IsErased || attribId.IsEffectivelyErased)
+                        continue;
                     AttributeReference attRef = rot.GetObject(attribId) as AttributeReference;
                     if (attRef == null)
                         continue;
+                    string uniqueTag = BlockAttributePropertyProvider.GenerateUniqueTagName(attRef.Tag, tags);
                     // don't extract properties from invisible attributes in Dynamic Block
                     if (blockRef.IsDynamicBlock && !attRef.Visible)
                         continue;
-                    string uniqueTag = BlockAttributePropertyProvider.GenerateUniqueTagName(attRef.Tag, tags);
                     if (uniqueTag == m_tag)
                     {
                         return attRef.IsMTextAttribute ? attRef.MTextAttribute.Contents : attRef.TextString;
