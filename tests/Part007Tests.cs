@@ -174,6 +174,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void QSave_WithUpToDateDrawingsAsksNothing()
+		{
+			var (dir, table) = Setup();
+			WriteDxe(Path.Combine(dir, "doors.dxe"), true, DateTime.UtcNow.AddDays(1), "first.dwg", "second.dwg");
+			var output = Hosting.Host.Execute("SETVAR DXEVAL 2\nQSAVE\n");   // the drawing saved has changes; its sources have none
+			Assert.DoesNotContain("[task dialog", output);
+		}
+
+		[Fact]
 		public void SourceFiles_AreTheDxeAndItsDrawings()
 		{
 			var (dir, _) = Setup(dxe: "doors.dxe");

@@ -338,26 +338,39 @@ namespace Autodesk.AutoCAD.DataExtraction
                 DebugUtil.Assert(false, "Failed to open file", ex.Message);
                 return;
             }
-            DxEval dxevalStatus = (DxEval)db.db.DxEval;
-            if (((dxevalStatus & DxEval.PublishAutoUpdate) != DxEval.PublishAutoUpdate) &&
-                ((dxevalStatus & DxEval.Publish) != DxEval.Publish))
+            try
             {
-                return;
+                DxEval dxevalStatus = (DxEval)db.db.DxEval;
+                if (((dxevalStatus & DxEval.PublishAutoUpdate) != DxEval.PublishAutoUpdate) &&
+                    ((dxevalStatus & DxEval.Publish) != DxEval.Publish))
+                {
+                    return;
+                }
+                Document doc = DxUtil.GetDatabaseDoc(db.db);
+                if (doc == null)
+                {
+                    DebugUtil.Assert(false, "Document not found for " + filename);
+                    return;
+                }
+                using (doc.LockDocument())
+                {
+                    bool autoupdate = ((dxevalStatus & DxEval.PublishAutoUpdate) == DxEval.PublishAutoUpdate);
+                    doc.PushDbmod();
+                    m_bIsPublishingSheet = true;
+                    try
+                    {
+                        CheckAndUpdate(db.db, autoupdate);
+                    }
+                    finally
+                    {
+                        m_bIsPublishingSheet = false;
+                        doc.PopDbmod();
+                    }
+                }
             }
-            Document doc = DxUtil.GetDatabaseDoc(db.db);
-            if (doc == null)
+            finally
             {
-                DebugUtil.Assert(false, "Document not found for " + filename);
-                return;
-            }
-            using (doc.LockDocument())
-            {
-                bool autoupdate = ((dxevalStatus & DxEval.PublishAutoUpdate) == DxEval.PublishAutoUpdate);
-                doc.PushDbmod();
-                m_bIsPublishingSheet = true;
-                CheckAndUpdate(db.db, autoupdate);
-                m_bIsPublishingSheet = false;
-                doc.PopDbmod();
+                db.Dispose();
             }
         }
         //
@@ -435,6 +448,8 @@ namespace Autodesk.AutoCAD.DataExtraction
                     DebugUtil.Assert(false, "Failed to open file", ex.Message);
                     continue;
                 }
+                try
+                {
                 if (db.ErrorStatus != Autodesk.AutoCAD.Runtime.ErrorStatus.OK)
                 {
                     DebugUtil.Assert(false, "Failed to read drawing: " + db.ErrorStatus.ToString());
@@ -528,6 +543,11 @@ namespace Autodesk.AutoCAD.DataExtraction
                             }
                         }
                     }
+                }
+                }
+                finally
+                {
+                    db.Dispose();
                 }
             }
         }
@@ -702,9 +722,9 @@ namespace Autodesk.AutoCAD.DataExtraction
 
             bool bIsInMemory = false;
             Database db = HostApplicationServices.WorkingDatabase;
-            foreach (Document doc in Application.DocumentManager)
+            foreach (string filename in filenames)
             {
-                Database database = DatabaseWrapper.GetInMemoryDatabase(doc.Name);
+                Database database = DatabaseWrapper.GetInMemoryDatabase(filename);
                 if (database != null)
                 {
                     if(m_bIsPublishingSheet)
@@ -761,9 +781,10 @@ namespace Autodesk.AutoCAD.DataExtraction
 
                 foreach (string filename in transFiles)
                 {
-                    DatabaseWrapper dbw = new DatabaseWrapper(filename);
+                    DatabaseWrapper dbw = null;
                     try
                     {
+                        dbw = new DatabaseWrapper(filename);
                         if (dbw == null || dbw.ErrorStatus != Autodesk.AutoCAD.Runtime.ErrorStatus.OK)
                             continue;
                         List<Handle> lstTblHds = null;
@@ -781,6 +802,10 @@ namespace Autodesk.AutoCAD.DataExtraction
                         {
                             m_fileTableHds[filename.ToLower()] = lstTblHds;
                         }
+                    }
+                    catch (System.Exception ex)
+                    {
+                        DebugUtil.Assert(false, ex.Message);
                     }
                     finally
                     {
