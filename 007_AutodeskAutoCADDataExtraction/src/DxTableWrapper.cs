@@ -905,6 +905,10 @@ namespace Autodesk.AutoCAD.DataExtraction
                                         txn.AddNewlyCreatedDBObject(rec, true);
                                         extDict.DowngradeOpen();
                                     }
+                                    else
+                                    {
+                                        rec.Dispose();
+                                    }
                                 }
                             }
                         }
@@ -933,6 +937,10 @@ namespace Autodesk.AutoCAD.DataExtraction
                             {
                                 extDict.SetAt(m_sDictTrackingTableName, rec);
                                 txn.AddNewlyCreatedDBObject(rec, true);
+                            }
+                            else
+                            {
+                                rec.Dispose();
                             }
                         }
 
