@@ -30,7 +30,7 @@ namespace Autodesk.AutoCAD.DataExtraction
                     return BlockReferenceTypeDescriptor.GetKeyName(blkName);
                 }
             }
-            return component.GetType();
+            return component.GetType().ToString();
         }
 
         /// <summary>
