@@ -163,6 +163,12 @@ namespace Autodesk.AutoCAD.LayerTools
 					BlockTableRecord targetSpace;
 					Matrix3d viewToPaperModel;
 					Viewport curViewport = t.GetObject(ed.CurrentViewportObjectId, OpenMode.ForRead) as Viewport;
+					// On the model tab the current viewport is no layout viewport: nothing to map.
+					if (curViewport == null)
+					{
+						ed.WriteMessage(LocalResources.GetString("CHSPACE_NOVIEWPORTS") + "\n");
+						return;
+					}
 					if (curViewport.Number == 1)
 					{
 						sourceName = LocalResources.GetString("CHSPACE_PAPERSPACE");
@@ -239,8 +245,12 @@ namespace Autodesk.AutoCAD.LayerTools
 					t.Commit();
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				if (ed != null)
+				{
+					ed.WriteMessage(ex.Message + "\n");
+				}
 			}
 		}
 
