@@ -454,8 +454,8 @@ namespace Autodesk.AutoCAD.LayerTools
                                         // let the user choose the layer in the layer selection dialog
                                         //
                                         using (Transaction t = tm.StartTransaction())
+                                        using (LayerPicker picker = new LayerPicker(t))
                                         {
-                                                LayerPicker picker = new LayerPicker(t);
                                                 picker.Title = LocalResources.GetString("IDS_COPYTOLAYER_TITLE");
                                                 picker.Hint = LocalResources.GetString("IDS_COPYTOLAYER_HINT");
                                                 picker.HelpTopic = "CopyToLayerDialog";
@@ -560,7 +560,7 @@ namespace Autodesk.AutoCAD.LayerTools
                                                 {
                                                         // "?" only lists the layers. szLayer stays null, so
                                                         // the prompt repeats.
-                                                        LayerToolsUtils.ListLayersToTextScreen();
+                                                        if (!LayerToolsUtils.ListLayersToTextScreen()) return null;
                                                 }
                                                 else
                                                 {
@@ -619,6 +619,7 @@ namespace Autodesk.AutoCAD.LayerTools
                                                                         {
                                                                                 ed.WriteMessage(rm.GetString("ID_INVALID_CHARS") + "\n");
                                                                         }
+                                                                        newLayerRec.Dispose();
                                                                         continue;
                                                                 }
 
@@ -638,6 +639,10 @@ namespace Autodesk.AutoCAD.LayerTools
                                                                         // transactions.
                                                                         t.Commit();
                                                                         szLayer = szLayerName;
+                                                                }
+                                                                else
+                                                                {
+                                                                        newLayerRec.Dispose();
                                                                 }
                                                         } // end using t
                                                 } // end if StringResult
