@@ -109,9 +109,9 @@ namespace Autodesk.AutoCAD.LayerTools
             catch
             {
                 m_ed.WriteMessage("\n" + LocalResources.GetString("IDS_LAYERTOOLS_NOTHING_SELECTED"));
+                return false;
             }
 
-            // If GetSelection throws, ss stays null.
             if (ss.Status == PromptStatus.OK)
             {
                 m_sset = ss.Value;
@@ -1148,13 +1148,14 @@ namespace Autodesk.AutoCAD.LayerTools
                                     break;
                             }
                             // The entry is removed only after the change succeeded. If an
-                            // exception is swallowed below, the transaction is disposed without
+                            // exception is reported below, the transaction is disposed without
                             // commit, so both the drawing and the stack stay as they were.
                             m_arrOldObjIdList.RemoveAt(indexEnd);
                             myT.Commit();
                         }
                         catch
                         {
+                            m_ed.WriteMessage("\n" + LocalResources.GetString("IDS_LAYERTOOLS_ERROR_IN_COMMAND"));
                         }
                     }
                 }
@@ -1195,6 +1196,7 @@ namespace Autodesk.AutoCAD.LayerTools
                     }
                     catch
                     {
+                        m_ed.WriteMessage("\n" + LocalResources.GetString("IDS_LAYERTOOLS_ERROR_IN_COMMAND"));
                     }
                 }
             }
@@ -1252,8 +1254,7 @@ namespace Autodesk.AutoCAD.LayerTools
                         // globally.
                         if (db.TileMode == false && shTileMode != 1 && bVPfreeze != false)
                         {
-                            LayerTableRecord ltr = new LayerTableRecord();
-                            ltr = (LayerTableRecord)myT.GetObject((ObjectId)m_arrLayerOffList[0], OpenMode.ForWrite, false);
+                            LayerTableRecord ltr = (LayerTableRecord)myT.GetObject((ObjectId)m_arrLayerOffList[0], OpenMode.ForWrite, false);
                             // Freezing the current layer in the viewport needs the user's
                             // confirmation. A "no" leaves the layer alone and adds no undo entry.
                             if (Application.GetSystemVariable("CLAYER").ToString().CompareTo(ltr.Name) == 0)
