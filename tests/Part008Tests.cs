@@ -300,6 +300,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Laydel_UndoAfterAnEmptyTypedName_DropsTheLastRealPick()
+		{
+			var d = new Drawing008();
+			var o = d.Run("-LAYDEL\n" + d.HA + "\nN\n\nU\n" + d.HB + "\n\nY\n");
+			Assert.True(d.B.IsErased, o);
+			Assert.False(d.A.IsErased || d.Ent(d.LineA).IsErased, o);
+		}
+
+		[Fact]
+		public void DashLaymrg_UndoneLayer_KeepsItsObjects()
+		{
+			var d = new Drawing008();
+			var c = d.AddLayer("C"); var onC = d.AddLine("C", 20);
+			var o = d.Run("-LAYMRG\n" + d.HA + "\n" + onC.Handle + "\nU\n\n" + d.HB + "\nY\n");
+			Assert.Equal("B", d.Ent(d.LineA).Layer);
+			Assert.Equal("C", d.Ent(onC).Layer);
+			Assert.True(d.A.IsErased && !c.IsErased, o);
+		}
+
+		[Fact]
 		public void Laydel_Dialog_DeletesTheLayersChosenInThePicker_WhichBarsLockedAndHiddenLayers()
 		{
 			var d = new Drawing008();

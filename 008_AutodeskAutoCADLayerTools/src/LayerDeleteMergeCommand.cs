@@ -131,9 +131,18 @@ namespace Autodesk.AutoCAD.LayerTools
                                         }
                                         else if (psR == PromptStatus.None)
                                         {
+                                            activeTrans.Dispose();
+                                            m_transStack.Pop();
+                                            m_layerStack.Pop();
                                             continue;
                                         }
-                                        if (!addLayer(layer, true, activeTrans)) continue;
+                                        if (!addLayer(layer, true, activeTrans))
+                                        {
+                                            activeTrans.Dispose();
+                                            m_transStack.Pop();
+                                            m_layerStack.Pop();
+                                            continue;
+                                        }
 
                                         layers = new StringCollection();
                                         layers.Add(layer);
@@ -326,12 +335,13 @@ namespace Autodesk.AutoCAD.LayerTools
                 // the target layer, and only once a non-empty target name is known.
                 if (m_command == LayerCommand.LAYMRG && m_layersSelected.Count != 0 && m_mergeLayer.CompareTo("") != 0)
                 {
-                    //update the layer of all these entities
+                    //update the layer of the entities still on the chosen layers
                     foreach (ObjectId layerId in m_changeEntIds)
                     {
                         Entity tEnt = t1.GetObject(layerId, OpenMode.ForWrite) as Entity;
 
                         tEnt.Unhighlight();
+                        if (!m_layersSelected.Contains(tEnt.Layer)) continue;
                         tEnt.Layer = m_mergeLayer;
 
                         // The new layer ids are gathered without duplicates so each layer is
@@ -537,9 +547,10 @@ namespace Autodesk.AutoCAD.LayerTools
                                       m_layersSelected.Count);
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
                 abortCurrentTansactions();
+                m_ed.WriteMessage("\n" + ex.Message);
                 return false;
             }
             return true;
@@ -600,8 +611,8 @@ namespace Autodesk.AutoCAD.LayerTools
         {
             String layerName = "";
             using (Transaction t = m_tm.StartTransaction())
+            using (LayerPicker lp = new LayerPicker(t))
             {
-                LayerPicker lp = new LayerPicker(t);
                 lp.Title = LocalResources.GetString("IDS_MCH_TITLE1");
                 lp.Hint = LocalResources.GetString("IDS_MRG_HINT1");
                 lp.HelpTopic = "MergeToLayersDialog";
@@ -642,7 +653,7 @@ namespace Autodesk.AutoCAD.LayerTools
                     if (strRes.Status != PromptStatus.OK) return strRes.Status;
                     if (strRes.StringResult.CompareTo("?") == 0)
                     {
-                        LayerToolsUtils.ListLayersToTextScreen();
+                        if (!LayerToolsUtils.ListLayersToTextScreen()) return PromptStatus.Cancel;
                         continue;
                     }
                     if (strRes.StringResult.CompareTo("") == 0)
@@ -737,6 +748,10 @@ namespace Autodesk.AutoCAD.LayerTools
             {
                 return PromptStatus.Error;
             }
+            finally
+            {
+                ltrRes.Dispose();
+            }
         }
 
         private bool getEntitiesOnLayers(StringCollection layersSelected, ref StringCollection blkToBeRedefined, ref ArrayList changeEntIds)
@@ -826,6 +841,7 @@ namespace Autodesk.AutoCAD.LayerTools
                         }
                     }
                 }
+                t.Commit();
             }
             return retVal;
         }
