@@ -112,7 +112,8 @@ namespace Autodesk.AutoCAD.LayerTools
 
             // For any command other than LAYMCH, LAYDEL or LAYMRG the picker keeps its own default
             // title, hint and selection mode.
-            LayerPicker dlg = new LayerPicker(t);
+            using (LayerPicker dlg = new LayerPicker(t))
+            {
             // Set Dialog Labels and other settings
             switch (m_command)
             {
@@ -152,6 +153,7 @@ namespace Autodesk.AutoCAD.LayerTools
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 return dlg.SelectedLayers;    // Layers Selected
+            }
             }
 
             // Cancel or any result other than OK returns an empty collection, never null.
@@ -340,11 +342,11 @@ namespace Autodesk.AutoCAD.LayerTools
                         if (subsect.ContainsSubsection("LayerTools"))
                         {
                             IConfigurationSection dlgsect = subsect.OpenSubsection("LayerTools");
-                            // Default 1 applies per key when missing; the (int) cast throws if a
+                            // The declared default applies per key when missing; the (int) cast throws if a
                             // stored value is of another type.
-                            object obVS = dlgsect.ReadProperty("ISO_Vpfreeze", 1);
+                            object obVS = dlgsect.ReadProperty("ISO_Vpfreeze", 2);
                             m_nISOVpState = (int)obVS;
-                            obVS = dlgsect.ReadProperty("OFF_Vpfreeze", 1);
+                            obVS = dlgsect.ReadProperty("OFF_Vpfreeze", 0);
                             m_nOFFVpFreeze = (int)obVS;
                             
                             obVS = dlgsect.ReadProperty("OFF_BlockNesting", 1);
@@ -441,9 +443,10 @@ namespace Autodesk.AutoCAD.LayerTools
        
         //
         //             ---LAYERS TO TEXT SCREEN---
-        // Gets the name layers and prints them in the text screen
+        // Gets the name layers and prints them in the text screen; false when the filter
+        // prompt is cancelled, so the caller ends its command
         //
-        public static void ListLayersToTextScreen()
+        public static bool ListLayersToTextScreen()
         {
             // Get the current database and its transaction manager
             Database acCurDb = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
@@ -455,9 +458,10 @@ namespace Autodesk.AutoCAD.LayerTools
             pso.AllowSpaces = true;
 
             PromptResult pr = ed.GetString(pso);
+            if (pr.Status != PromptStatus.OK)
+                return false;
             string layerWcMatch;
-            // Empty input means all layers. Cancel also gives an empty result, so it lists
-            // everything too.
+            // Empty input means all layers.
             if(pr.StringResult == "")
             {
                 layerWcMatch = "*";
@@ -504,6 +508,7 @@ namespace Autodesk.AutoCAD.LayerTools
 
             }
             Autodesk.AutoCAD.Internal.Utils.TextScr();
+            return true;
         }
     }
 }
