@@ -530,6 +530,8 @@ namespace Autodesk.AutoCAD.LayerTools
                 // Display the updated properties to change
                 DisplayStatus();
             }
+
+            settingsDlg.Dispose();
         }
 
         // Prompt whether or not to change properties which are defined to BYBLOCK
