@@ -512,13 +512,13 @@ namespace Autodesk.AutoCAD.LayerTools
         {
             PromptStringOptions options = new PromptStringOptions("\n" + LocalResources.GetString("IDS_MCH_DES_LAYER"));
             options.AllowSpaces = true;
+            // A fresh record serves as a name checker: setting Name throws on invalid
+            // characters. When the name is accepted, the same record is added to the table as
+            // the new layer.
+            LayerTableRecord test = new LayerTableRecord();
             try
             {
                 PromptResult res;
-                // A fresh record serves as a name checker: setting Name throws on invalid
-                // characters. When the name is accepted, the same record is added to the table as
-                // the new layer.
-                LayerTableRecord test = new LayerTableRecord();
                 //loop to get a valid layer name or ""
                 while(true)
                 {
@@ -583,6 +583,11 @@ namespace Autodesk.AutoCAD.LayerTools
             catch
             {
                 return "";
+            }
+            finally
+            {
+                if (test.ObjectId.IsNull)
+                    test.Dispose();
             }
         }
     }
