@@ -911,14 +911,14 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The flag is stored only when a ribbon exists. With no ribbon, the call has no effect, and
-	/// OnComponentManagerPropertyChanged cannot replay it later.
+	/// The flag is stored even when no ribbon exists, so OnComponentManagerPropertyChanged can
+	/// apply it to a ribbon assigned later.
 	/// </summary>
 	internal unsafe static void ImpSetOffsetControls(AdApplicationFrameHostImp* e, [MarshalAs(UnmanagedType.U1)] bool bOffset)
 	{
+		*(bool*)((byte*)e + 28) = bOffset;
 		if (Autodesk.Windows.ComponentManager.Ribbon != null)
 		{
-			*(bool*)((byte*)e + 28) = bOffset;
 			Autodesk.Windows.ComponentManager.Ribbon.OffsetTabs = bOffset;
 		}
 	}
@@ -1211,8 +1211,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Subscribes the menu events on the shared component manager. Nothing unsubscribes them in
-	/// DestructApplicationMenuImp, so constructing this twice adds handlers twice.
+	/// Subscribes the menu events on the shared component manager. DestructApplicationMenuImp
+	/// unsubscribes them, so constructing this again does not add handlers twice.
 	/// </summary>
 	internal unsafe static AdApplicationMenuImp* ConstructApplicationMenuImp(AdApplicationMenuImp* e)
 	{
@@ -1225,6 +1225,9 @@ internal partial class Module1
 
 	internal unsafe static void DestructApplicationMenuImp(AdApplicationMenuImp* e)
 	{
+		Autodesk.Windows.ComponentManager.ApplicationMenu.Opening -= new EventHandler<EventArgs>(mv);
+		Autodesk.Windows.ComponentManager.ApplicationMenu.Closing -= new EventHandler<EventArgs>(mw);
+		Autodesk.Windows.ComponentManager.KeyTipsOpening -= new EventHandler(OnKeyTipsOpening);
 	}
 
 	/// <summary>
@@ -1233,6 +1236,7 @@ internal partial class Module1
 	/// </summary>
 	internal static void OnKeyTipsOpening(object sender, EventArgs args)
 	{
+		Autodesk.Windows.ComponentManager.Settings.ApplicationButtonKeyTipPopup.Opened -= new EventHandler(mx);
 		Autodesk.Windows.ComponentManager.Settings.ApplicationButtonKeyTipPopup.Opened += new EventHandler(mx);
 		Autodesk.Windows.ComponentManager.KeyTipsOpening -= new EventHandler(OnKeyTipsOpening);
 	}
@@ -1503,6 +1507,8 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int ImpSetButtons(CAdImpTaskDialog* e, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
+		ImpFreeButtons(e, *(_TASKDIALOG_BUTTON**)((byte*)e + 44), (uint)(*(int*)((byte*)e + 40)));
+		*(_TASKDIALOG_BUTTON**)((byte*)e + 44) = null;
 		ImpCloneButtons(e, pButtons, (_TASKDIALOG_BUTTON**)((byte*)e + 44), nButtons);
 		*(int*)((byte*)e + 40) = nButtons;
 		return 1;
@@ -1510,6 +1516,8 @@ internal partial class Module1
 
 	internal unsafe static int ImpSetRadioButtons(CAdImpTaskDialog* e, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
+		ImpFreeButtons(e, *(_TASKDIALOG_BUTTON**)((byte*)e + 56), (uint)(*(int*)((byte*)e + 52)));
+		*(_TASKDIALOG_BUTTON**)((byte*)e + 56) = null;
 		ImpCloneButtons(e, pButtons, (_TASKDIALOG_BUTTON**)((byte*)e + 56), nButtons);
 		*(int*)((byte*)e + 52) = nButtons;
 		return 1;
@@ -1537,13 +1545,13 @@ internal partial class Module1
 
 	internal unsafe static int ImpSetFooterIconResource(CAdImpTaskDialog* e, char* val)
 	{
-		*(char**)((byte*)e + 28) = val;
+		*(char**)((byte*)e + 80) = val;
 		return 1;
 	}
 
 	internal unsafe static int ImpSetFooterIconResource(CAdImpTaskDialog* e, char* val, HINSTANCE__* hInstance)
 	{
-		*(char**)((byte*)e + 28) = val;
+		*(char**)((byte*)e + 80) = val;
 		if (hInstance != null)
 		{
 			*(HINSTANCE__**)((byte*)e + 12) = hInstance;
