@@ -199,6 +199,7 @@ namespace Autodesk.AutoCAD.RecoverAll
 			this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.TopMost = true;
+            this.KeyPreview = true;
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.ProgressDialog_KeyDown);
 			this.ResumeLayout(false);
 			this.PerformLayout();
