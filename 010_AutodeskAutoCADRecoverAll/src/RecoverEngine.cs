@@ -290,11 +290,12 @@ namespace Autodesk.AutoCAD.RecoverAll
 
 			try
 			{
-                doc.LockDocument();
-
-				// Saves over the given file in the current DWG format, with the backup-and-rename
-				// flag set.
-				doc.Database.SaveAs(filename, true, DwgVersion.Current, null);
+				using (doc.LockDocument())
+				{
+					// Saves over the given file in the current DWG format, with the backup-and-rename
+					// flag set.
+					doc.Database.SaveAs(filename, true, DwgVersion.Current, null);
+				}
 			}
 			catch (Autodesk.AutoCAD.Runtime.Exception exception)
 			{
