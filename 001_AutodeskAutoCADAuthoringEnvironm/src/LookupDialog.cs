@@ -62,12 +62,14 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
         private void AddPropBtn_Click(object sender, EventArgs e)
         {
-            AddParameterDialog dlg = new AddParameterDialog(mTable);
-            if (AcadApp.ShowModalDialog(dlg) != DialogResult.OK || dlg.Columns == null)
+            using (AddParameterDialog dlg = new AddParameterDialog(mTable))
             {
-                return;
+                if (AcadApp.ShowModalDialog(dlg) != DialogResult.OK || dlg.Columns == null)
+                {
+                    return;
+                }
+                mTable.AddColumns(dlg.Columns);
             }
-            mTable.AddColumns(dlg.Columns);
             // Binding the grids anew makes them show the new columns (and binds their column styles).
             foreach (LookupGrid grid in new LookupGrid[] { mInputGrid, mOutputGrid })
             {
@@ -132,20 +134,24 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
 
         private void SaveSettings()
         {
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(DialogKey);
-            key.SetValue("Input" + RegistryKeys.ColumnWidths, mInputGrid.GetColumnWidths());
-            key.SetValue("Output" + RegistryKeys.ColumnWidths, mOutputGrid.GetColumnWidths());
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(DialogKey))
+            {
+                key.SetValue("Input" + RegistryKeys.ColumnWidths, mInputGrid.GetColumnWidths());
+                key.SetValue("Output" + RegistryKeys.ColumnWidths, mOutputGrid.GetColumnWidths());
+            }
         }
 
         private void RestoreSettings()
         {
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(DialogKey);
-            if (key == null)
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(DialogKey))
             {
-                return;
+                if (key == null)
+                {
+                    return;
+                }
+                mInputGrid.SetColumnWidths((string)key.GetValue("Input" + RegistryKeys.ColumnWidths, ""));
+                mOutputGrid.SetColumnWidths((string)key.GetValue("Output" + RegistryKeys.ColumnWidths, ""));
             }
-            mInputGrid.SetColumnWidths((string)key.GetValue("Input" + RegistryKeys.ColumnWidths, ""));
-            mOutputGrid.SetColumnWidths((string)key.GetValue("Output" + RegistryKeys.ColumnWidths, ""));
         }
 
         private void InitializeComponent()
