@@ -1195,21 +1195,22 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         private void mAddPropBtn_Click(object sender, EventArgs e)
         {
             // The add dialog is shown modally through the application; cancelling changes nothing.
-            AddParameterDialog p = new AddParameterDialog(mTable);
-
-            if (DialogResult.OK != AcadApp.ShowModalDialog(p))
+            using (AddParameterDialog p = new AddParameterDialog(mTable))
             {
-                return;
-            }
+                if (DialogResult.OK != AcadApp.ShowModalDialog(p))
+                {
+                    return;
+                }
 
-            // Columns are appended after the existing ones, so index starts at the current count
-            // and rises by one per chosen item.
-            int index = mTable.Columns.Count;
+                // Columns are appended after the existing ones, so index starts at the current count
+                // and rises by one per chosen item.
+                int index = mTable.Columns.Count;
 
-            foreach (AddParameterDialog.ItemDescription itemDescription in p.ItemDescriptions)
-            {
-                AddColumn(itemDescription.mObjId, itemDescription.msParamName, index);
-                ++index;
+                foreach (AddParameterDialog.ItemDescription itemDescription in p.ItemDescriptions)
+                {
+                    AddColumn(itemDescription.mObjId, itemDescription.msParamName, index);
+                    ++index;
+                }
             }
             // A full redraw fills the new columns with the values the table holds.
             mMainGrid_Refresh();
@@ -1218,14 +1219,15 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
         // Slot for the New item on the toolstrip.
         private void mNewPropBtn_Click(object sender, EventArgs e)
         {
-            NewParameterDialog p = new NewParameterDialog();
-
-            if (DialogResult.OK == AcadApp.ShowModalDialog(p))
+            using (NewParameterDialog p = new NewParameterDialog())
             {
-                int index = mTable.Columns.Count;
-                // An empty name is passed for the new column.
-                string paramName = "";
-                AddColumn(p.ParameterId, paramName, index);
+                if (DialogResult.OK == AcadApp.ShowModalDialog(p))
+                {
+                    int index = mTable.Columns.Count;
+                    // An empty name is passed for the new column.
+                    string paramName = "";
+                    AddColumn(p.ParameterId, paramName, index);
+                }
             }
             // Runs even when the dialog is cancelled, in which case it only redraws existing
             // values.
