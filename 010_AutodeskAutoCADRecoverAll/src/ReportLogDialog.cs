@@ -347,6 +347,7 @@ namespace Autodesk.AutoCAD.RecoverAll{
             MinimizeBox = false;
             this.Name = "ReportLogDialog";
             ShowInTaskbar = false;
+            KeyPreview = true;
             this.KeyDown += new KeyEventHandler(ReportLogDialog_KeyDown);
             Load += new System.EventHandler(ReportDialogLoad);
             this.ResumeLayout(false);
