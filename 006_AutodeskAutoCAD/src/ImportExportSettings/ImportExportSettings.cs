@@ -14,23 +14,25 @@ namespace Autodesk.AutoCAD.ImportExportSettings
             //file path
             string prodName = AppInstallDir + (prodInfo.isAcad ? "acad" : "acadlt") + ".exe";
 
-            LaunchDialog browsedlog = new LaunchDialog();
-            browsedlog.dlgName = prodInfo.m_productName;
+            using (LaunchDialog browsedlog = new LaunchDialog())
+            {
+                browsedlog.dlgName = prodInfo.m_productName;
 
-            if (ExportMsg)
-            {
-                browsedlog.messageBody = String.Format(LocalResources.GetString("Export_Launch_Message"), prodInfo.m_productName);
-            }
-            else
-            {
-                browsedlog.messageBody = String.Format(LocalResources.GetString("Import_Launch_Message"), prodInfo.m_productName);
-            }
-
-            if (browsedlog.ShowDialog() == DialogResult.OK)
-            {
-                if (File.Exists(prodName))
+                if (ExportMsg)
                 {
-                    Process.Start(prodName);
+                    browsedlog.messageBody = String.Format(LocalResources.GetString("Export_Launch_Message"), prodInfo.m_productName);
+                }
+                else
+                {
+                    browsedlog.messageBody = String.Format(LocalResources.GetString("Import_Launch_Message"), prodInfo.m_productName);
+                }
+
+                if (browsedlog.ShowDialog() == DialogResult.OK)
+                {
+                    if (File.Exists(prodName))
+                    {
+                        Process.Start(prodName);
+                    }
                 }
             }
         }
