@@ -139,6 +139,7 @@ namespace Autodesk.AutoCAD.LayerTools
             catch (System.Exception)
             {
                 m_error.Text = m_rm.GetString(name.Length == 0 ? "ID_SPACES_ONLY" : "ID_INVALID_CHARS");
+                ltr.Dispose();
                 return;
             }
             m_error.Text = "";
@@ -152,6 +153,7 @@ namespace Autodesk.AutoCAD.LayerTools
             }
             else
             {
+                ltr.Dispose();
                 // An existing layer of that name (any case) is simply chosen.
                 foreach (object item in m_list.Items)
                     if (string.Compare((string)item, name, true) == 0)
