@@ -50,17 +50,17 @@ namespace Autodesk.AutoCAD.LayerTools
         /// </summary>
         public bool CURSelecEntity()
         {
-            PromptSelectionOptions NestedEntityOptions = new PromptSelectionOptions();
-            NestedEntityOptions.MessageForAdding = "\n" + LocalResources.GetString("IDS_CUR_MAIN_PROMPT");
-            NestedEntityOptions.RejectObjectsFromNonCurrentSpace = true;
+            PromptSelectionOptions selectionOptions = new PromptSelectionOptions();
+            selectionOptions.MessageForAdding = "\n" + LocalResources.GetString("IDS_CUR_MAIN_PROMPT");
+            selectionOptions.RejectObjectsFromNonCurrentSpace = true;
             // Objects on locked layers are rejected here, so the loop below never has to write to
             // an entity on a locked layer.
-            NestedEntityOptions.RejectObjectsOnLockedLayers = true;
-            NestedEntityOptions.RejectPaperspaceViewport = true;
+            selectionOptions.RejectObjectsOnLockedLayers = true;
+            selectionOptions.RejectPaperspaceViewport = true;
             PromptSelectionResult selRes = null;
             try
             {
-                selRes = m_ed.GetSelection(NestedEntityOptions);
+                selRes = m_ed.GetSelection(selectionOptions);
             }
             catch
             {
@@ -220,16 +220,16 @@ namespace Autodesk.AutoCAD.LayerTools
             else
                 strPrompt = "\n" + LocalResources.GetString("IDS_ULK_PROMPT");
 
-            PromptEntityOptions NestedEntityOptions = new PromptEntityOptions(strPrompt);
+            PromptEntityOptions entityOptions = new PromptEntityOptions(strPrompt);
             // Objects on locked layers must stay pickable, or LAYULK could never reach a locked
             // layer.
-            NestedEntityOptions.AllowObjectOnLockedLayer = true;
-            NestedEntityOptions.AllowNone = true;
+            entityOptions.AllowObjectOnLockedLayer = true;
+            entityOptions.AllowNone = true;
             for (; ; )
             {
                 try
                 {
-                    selRes = m_ed.GetEntity(NestedEntityOptions);
+                    selRes = m_ed.GetEntity(entityOptions);
                 }
                 catch
                 {
@@ -315,14 +315,14 @@ namespace Autodesk.AutoCAD.LayerTools
             // nothing is picked and the user agrees, or onto a layer named via the Type-it
             // keyword.
             m_ed.WriteMessage("\n" + LocalResources.GetString("IDS_MCH_MESSAGE"));
-            PromptSelectionOptions NestedEntityOptions = new PromptSelectionOptions();
-            NestedEntityOptions.RejectObjectsOnLockedLayers = true;
-            NestedEntityOptions.RejectObjectsFromNonCurrentSpace = true;
-            NestedEntityOptions.RejectPaperspaceViewport = true;
+            PromptSelectionOptions selectionOptions = new PromptSelectionOptions();
+            selectionOptions.RejectObjectsOnLockedLayers = true;
+            selectionOptions.RejectObjectsFromNonCurrentSpace = true;
+            selectionOptions.RejectPaperspaceViewport = true;
             PromptSelectionResult selRes = null;
             try
             {
-                selRes = m_ed.GetSelection(NestedEntityOptions);
+                selRes = m_ed.GetSelection(selectionOptions);
             }
             catch
             {
