@@ -22,11 +22,11 @@ public static unsafe partial class Module1
 	static bool IsPointFlag(int flag) => flag > 0 && flag < (1 << DimAssoc.MaxPointRefs) && (flag & (flag - 1)) == 0;
 
 	/// <summary>Is the flag (one point reference's bit) set.</summary>
-	public static bool abk(AcDbDimAssoc* p, int flag) => (Assoc(p).AssocFlags & flag) != 0;
+	public static bool DimAssocIsFlagSet(AcDbDimAssoc* p, int flag) => (Assoc(p).AssocFlags & flag) != 0;
 	/// <summary>All flags.</summary>
-	public static int abk(AcDbDimAssoc* p) => Assoc(p).AssocFlags;
+	public static int DimAssocGetFlags(AcDbDimAssoc* p) => Assoc(p).AssocFlags;
 	/// <summary>Sets or clears one point reference's flag.</summary>
-	public static ErrorStatus abj(AcDbDimAssoc* p, int flag, bool value)
+	public static ErrorStatus DimAssocSetFlag(AcDbDimAssoc* p, int flag, bool value)
 	{
 		if (!IsPointFlag(flag)) return ErrorStatus.InvalidInput;
 		var a = Assoc(p);
@@ -34,25 +34,25 @@ public static unsafe partial class Module1
 		return ErrorStatus.OK;
 	}
 	/// <summary>Sets all flags.</summary>
-	public static ErrorStatus abj(AcDbDimAssoc* p, int flags)
+	public static ErrorStatus DimAssocSetFlags(AcDbDimAssoc* p, int flags)
 	{
 		if ((flags & ~((1 << DimAssoc.MaxPointRefs) - 1)) != 0) return ErrorStatus.InvalidInput;
 		Assoc(p).AssocFlags = flags;
 		return ErrorStatus.OK;
 	}
-	public static int abi(AcDbDimAssoc* p) => Assoc(p).RotatedDimType;
-	public static ErrorStatus abh(AcDbDimAssoc* p, AcDbDimAssoc.RotatedDimType type)
+	public static int DimAssocGetRotatedDimType(AcDbDimAssoc* p) => Assoc(p).RotatedDimType;
+	public static ErrorStatus DimAssocSetRotatedDimType(AcDbDimAssoc* p, AcDbDimAssoc.RotatedDimType type)
 	{
 		if (!System.Enum.IsDefined(typeof(AcDbDimAssoc.RotatedDimType), type)) return ErrorStatus.InvalidInput;
 		Assoc(p).RotatedDimType = (int)type;
 		return ErrorStatus.OK;
 	}
 	/// <summary>AddToPointRefReactor.</summary>
-	public static ErrorStatus abg(AcDbDimAssoc* p) { Assoc(p).PointRefReactor = true; return ErrorStatus.OK; }
+	public static ErrorStatus DimAssocAddToPointRefReactor(AcDbDimAssoc* p) { Assoc(p).PointRefReactor = true; return ErrorStatus.OK; }
 	/// <summary>AddToDimensionReactor.</summary>
-	public static ErrorStatus abf(AcDbDimAssoc* p, bool isAdd) { Assoc(p).DimensionReactor = isAdd; return ErrorStatus.OK; }
+	public static ErrorStatus DimAssocAddToDimensionReactor(AcDbDimAssoc* p, bool isAdd) { Assoc(p).DimensionReactor = isAdd; return ErrorStatus.OK; }
 	/// <summary>RemovePointRef: drops point reference ptType (0 to MaxPointRefs-1) and its flag.</summary>
-	public static ErrorStatus abe(AcDbDimAssoc* p, int ptType)
+	public static ErrorStatus DimAssocRemovePointRef(AcDbDimAssoc* p, int ptType)
 	{
 		if (ptType < 0 || ptType >= DimAssoc.MaxPointRefs) return ErrorStatus.InvalidIndex;
 		var a = Assoc(p);
@@ -61,14 +61,14 @@ public static unsafe partial class Module1
 		return ErrorStatus.OK;
 	}
 	/// <summary>UpdateDimension: with update, reads every referenced point again from its curve.</summary>
-	public static ErrorStatus abd(AcDbDimAssoc* p, bool update, bool skipReactors)
+	public static ErrorStatus DimAssocUpdateDimension(AcDbDimAssoc* p, bool update, bool skipReactors)
 	{
 		var a = Assoc(p);
 		if (update) a.RefreshAll(r => true);
 		return ErrorStatus.OK;
 	}
 	/// <summary>RemoveAssociativity: drops every point reference; without force only when all their geometry is gone.</summary>
-	public static ErrorStatus abc(AcDbDimAssoc* p, bool force)
+	public static ErrorStatus DimAssocRemoveAssociativity(AcDbDimAssoc* p, bool force)
 	{
 		var a = Assoc(p);
 		if (!force && a.PointRefs.Any(DimAssoc.Live)) return ErrorStatus.NotApplicable;
@@ -76,21 +76,21 @@ public static unsafe partial class Module1
 		a.AssocFlags = 0;
 		return ErrorStatus.OK;
 	}
-	public static bool abb(AcDbDimAssoc* p) => Assoc(p).TransSpatial;
-	public static ErrorStatus aba(AcDbDimAssoc* p, bool value) { Assoc(p).TransSpatial = value; return ErrorStatus.OK; }
+	public static bool DimAssocIsTransSpatial(AcDbDimAssoc* p) => Assoc(p).TransSpatial;
+	public static ErrorStatus DimAssocSetTransSpatial(AcDbDimAssoc* p, bool value) { Assoc(p).TransSpatial = value; return ErrorStatus.OK; }
 	/// <summary>StartCmdWatcher.</summary>
-	public static ErrorStatus aaz(AcDbDimAssoc* p) { Assoc(p).CmdWatcher = true; return ErrorStatus.OK; }
+	public static ErrorStatus DimAssocStartCmdWatcher(AcDbDimAssoc* p) { Assoc(p).CmdWatcher = true; return ErrorStatus.OK; }
 	/// <summary>StartOopsWatcher: keeps the point references (all, or only those whose geometry is erased).</summary>
-	public static ErrorStatus aay(AcDbDimAssoc* p, bool addAll)
+	public static ErrorStatus DimAssocStartOopsWatcher(AcDbDimAssoc* p, bool addAll)
 	{
 		var a = Assoc(p);
 		a.OopsRefs = a.PointRefs.Select(r => r != null && (addAll || !DimAssoc.Live(r)) ? new DimAssocPointRef { Geometry = r.Geometry, AtEnd = r.AtEnd, Point = r.Point } : null).ToArray();
 		return ErrorStatus.OK;
 	}
 	/// <summary>RemoveOopsWatcher.</summary>
-	public static ErrorStatus aax(AcDbDimAssoc* p) { Assoc(p).OopsRefs = null; return ErrorStatus.OK; }
+	public static ErrorStatus DimAssocRemoveOopsWatcher(AcDbDimAssoc* p) { Assoc(p).OopsRefs = null; return ErrorStatus.OK; }
 	/// <summary>RestoreAssocFromOopsWatcher: puts the kept point references back.</summary>
-	public static ErrorStatus aaw(AcDbDimAssoc* p)
+	public static ErrorStatus DimAssocRestoreAssocFromOopsWatcher(AcDbDimAssoc* p)
 	{
 		var a = Assoc(p);
 		if (a.OopsRefs == null) return ErrorStatus.NotApplicable;
@@ -99,9 +99,9 @@ public static unsafe partial class Module1
 		a.OopsRefs = null;
 		return ErrorStatus.OK;
 	}
-	public static bool aav(AcDbDimAssoc* p) => Assoc(p).OopsRefs != null;
+	public static bool DimAssocHasOopsWatcher(AcDbDimAssoc* p) => Assoc(p).OopsRefs != null;
 	/// <summary>IsAllGeomErased: no point reference has its geometry left.</summary>
-	public static bool aas(AcDbDimAssoc* p) => !Assoc(p).PointRefs.Any(DimAssoc.Live);
+	public static bool DimAssocIsAllGeomErased(AcDbDimAssoc* p) => !Assoc(p).PointRefs.Any(DimAssoc.Live);
 	static ErrorStatus UpdateFor(AcDbDimAssoc* p, NativeObjectIdCollection* ids)
 	{
 		var list = NativeObjects.Resolve<ObjectIdCollection>((System.IntPtr)ids);
@@ -110,13 +110,13 @@ public static unsafe partial class Module1
 		return ErrorStatus.OK;
 	}
 	/// <summary>UpdateFillet: reads the points again from the given (filleted) curves.</summary>
-	public static ErrorStatus aar(AcDbDimAssoc* p, NativeObjectIdCollection* ids) => UpdateFor(p, ids);
+	public static ErrorStatus DimAssocUpdateFillet(AcDbDimAssoc* p, NativeObjectIdCollection* ids) => UpdateFor(p, ids);
 	/// <summary>UpdateAssociativity: reads the points again from the given curves.</summary>
-	public static ErrorStatus aaq(AcDbDimAssoc* p, NativeObjectIdCollection* ids) => UpdateFor(p, ids);
+	public static ErrorStatus DimAssocUpdateAssociativity(AcDbDimAssoc* p, NativeObjectIdCollection* ids) => UpdateFor(p, ids);
 	/// <summary>UpdateXrefSubentPath: the stand-in's references are plain ids, with no xref paths to update.</summary>
-	public static ErrorStatus aap(AcDbDimAssoc* p) { Assoc(p); return ErrorStatus.OK; }
+	public static ErrorStatus DimAssocUpdateXrefSubentPath(AcDbDimAssoc* p) { Assoc(p); return ErrorStatus.OK; }
 	/// <summary>UpdateDueToMirror: after a mirror the points are read again.</summary>
-	public static ErrorStatus aao(AcDbDimAssoc* p, bool wasInMirror)
+	public static ErrorStatus DimAssocUpdateDueToMirror(AcDbDimAssoc* p, bool wasInMirror)
 	{
 		if (wasInMirror) Assoc(p).RefreshAll(r => true);
 		return ErrorStatus.OK;
@@ -132,20 +132,20 @@ public static unsafe partial class Module1
 
 	// ---- database values
 	static Database Db(AcDbDatabase* p) => NativeObjects.Resolve<Database>((System.IntPtr)p) ?? throw new Exception(ErrorStatus.NullPtr);
-	public static int act(AcDbDatabase* db) => Db(db).CDynDisplayMode;
-	public static ErrorStatus acs(AcDbDatabase* db, short value) { Db(db).CDynDisplayMode = value; return ErrorStatus.OK; }
-	public static bool acr(AcDbDatabase* db) => Db(db).GeoMarkerVisibility;
-	public static ErrorStatus acq(AcDbDatabase* db, bool value) { Db(db).GeoMarkerVisibility = value; return ErrorStatus.OK; }
-	public static double acp(AcDbDatabase* db) => Db(db).MLeaderScale;
-	public static ErrorStatus aco(AcDbDatabase* db, double value)
+	public static int DbGetCDynDisplayMode(AcDbDatabase* db) => Db(db).CDynDisplayMode;
+	public static ErrorStatus DbSetCDynDisplayMode(AcDbDatabase* db, short value) { Db(db).CDynDisplayMode = value; return ErrorStatus.OK; }
+	public static bool DbGetGeoMarkerVisibility(AcDbDatabase* db) => Db(db).GeoMarkerVisibility;
+	public static ErrorStatus DbSetGeoMarkerVisibility(AcDbDatabase* db, bool value) { Db(db).GeoMarkerVisibility = value; return ErrorStatus.OK; }
+	public static double DbGetMLeaderScale(AcDbDatabase* db) => Db(db).MLeaderScale;
+	public static ErrorStatus DbSetMLeaderScale(AcDbDatabase* db, double value)
 	{
 		if (value < 0) return ErrorStatus.OutOfRange;
 		Db(db).MLeaderScale = value;
 		return ErrorStatus.OK;
 	}
-	public static int acn(AcDbDatabase* db) => Db(db).PreviewType;
+	public static int DbGetPreviewType(AcDbDatabase* db) => Db(db).PreviewType;
 	/// <summary>Preview type 0 (from the last view) or 1 (from the home view).</summary>
-	public static ErrorStatus acm(AcDbDatabase* db, short value)
+	public static ErrorStatus DbSetPreviewType(AcDbDatabase* db, short value)
 	{
 		if (value != 0 && value != 1) return ErrorStatus.OutOfRange;
 		Db(db).PreviewType = value;
@@ -159,8 +159,8 @@ public static unsafe partial class Module1
 		public readonly List<RXClass> Classes;
 		public ClassIteration(Database db) { Classes = db == null ? new List<RXClass>() : db.Objects.Select(o => RXClass.Of(o.GetType())).Distinct().ToList(); }
 	}
-	public static AcDbClassIterator* abq() => (AcDbClassIterator*)NativeObjects.Keep(new ClassIteration(HostApplicationServices.WorkingDatabase));
-	public static void abr(AcDbClassIterator* iter) => NativeObjects.Free((System.IntPtr)iter);
+	public static AcDbClassIterator* NewClassIterator() => (AcDbClassIterator*)NativeObjects.Keep(new ClassIteration(HostApplicationServices.WorkingDatabase));
+	public static void DeleteClassIterator(AcDbClassIterator* iter) => NativeObjects.Free((System.IntPtr)iter);
 
 	// ---- current viewport
 	/// <summary>Makes viewport number vpNumber current (CVPORT; 1 is the paper-space viewport of a layout).</summary>
@@ -184,7 +184,7 @@ public static unsafe partial class Module1
 	public static readonly Stack<ObjectId> RegenBlockRefIds = new Stack<ObjectId>();
 	public static AcDbRegenBlockRefIdStack* regenBlockRefIdStack() => (AcDbRegenBlockRefIdStack*)NativeObjects.Of(RegenBlockRefIds);
 	/// <summary>Pops the top block reference (nothing when the stack is empty).</summary>
-	public static void uj(AcDbRegenBlockRefIdStack* stack)
+	public static void PopRegenBlockRefId(AcDbRegenBlockRefIdStack* stack)
 	{
 		var s = NativeObjects.Resolve<Stack<ObjectId>>((System.IntPtr)stack);
 		if (s != null && s.Count > 0) s.Pop();

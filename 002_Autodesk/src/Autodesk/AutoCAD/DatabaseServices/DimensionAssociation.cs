@@ -27,27 +27,27 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool IsAssocFlagSet(DimensionAssociationFlags ptType)
         {
-            var ret = Module1.abk(GetImpObj(), (int)ptType);
+            var ret = Module1.DimAssocIsFlagSet(GetImpObj(), (int)ptType);
             return ret;
         }
 
         public unsafe void SetAssocFlag(DimensionAssociationFlags ptType, [MarshalAs(UnmanagedType.U1)] bool value)
         {
             // Interop.Check turns a non-OK native status into a managed exception.
-            Interop.Check((int)Module1.abj(GetImpObj(), (int)ptType, value));
+            Interop.Check((int)Module1.DimAssocSetFlag(GetImpObj(), (int)ptType, value));
         }
 
         public unsafe DimensionAssociationFlags AssocFlags
         {
             get
             {
-                return (DimensionAssociationFlags)Module1.abk(GetImpObj());
+                return (DimensionAssociationFlags)Module1.DimAssocGetFlags(GetImpObj());
             }
             set
             {
                 // This setter ignores the returned status, unlike SetAssocFlag, so a failure here
                 // raises no exception.
-                Module1.abj(GetImpObj(), (int)value);
+                Module1.DimAssocSetFlags(GetImpObj(), (int)value);
             }
         }
 
@@ -55,37 +55,37 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                return (DimensionAssociationRotatedDimType)Module1.abi(GetImpObj());
+                return (DimensionAssociationRotatedDimType)Module1.DimAssocGetRotatedDimType(GetImpObj());
             }
             set
             {
-                Interop.Check((int)Module1.abh(GetImpObj(), (AcDbDimAssoc.RotatedDimType)value));
+                Interop.Check((int)Module1.DimAssocSetRotatedDimType(GetImpObj(), (AcDbDimAssoc.RotatedDimType)value));
             }
         }
 
         public unsafe void AddToPointRefReactor()
         {
-            Interop.Check((int)Module1.abg(GetImpObj()));
+            Interop.Check((int)Module1.DimAssocAddToPointRefReactor(GetImpObj()));
         }
 
         public unsafe void AddToDimensionReactor([MarshalAs(UnmanagedType.U1)] bool isAdd)
         {
-            Interop.Check((int)Module1.abf(GetImpObj(), isAdd));
+            Interop.Check((int)Module1.DimAssocAddToDimensionReactor(GetImpObj(), isAdd));
         }
 
         public unsafe void RemovePointRef(int ptType)
         {
-            Interop.Check((int)Module1.abe(GetImpObj(), ptType));
+            Interop.Check((int)Module1.DimAssocRemovePointRef(GetImpObj(), ptType));
         }
 
         public unsafe void UpdateDimension([MarshalAs(UnmanagedType.U1)] bool update, [MarshalAs(UnmanagedType.U1)] bool skipReactors)
         {
-            Interop.Check((int)Module1.abd(GetImpObj(), update, skipReactors));
+            Interop.Check((int)Module1.DimAssocUpdateDimension(GetImpObj(), update, skipReactors));
         }
 
         public unsafe void RemoveAssociativity([MarshalAs(UnmanagedType.U1)] bool force)
         {
-            Interop.Check((int)Module1.abc(GetImpObj(), force));
+            Interop.Check((int)Module1.DimAssocRemoveAssociativity(GetImpObj(), force));
         }
 
         public unsafe bool IsTransSpatial
@@ -93,35 +93,35 @@ namespace Autodesk.AutoCAD.DatabaseServices
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                var ret = Module1.abb(GetImpObj());
+                var ret = Module1.DimAssocIsTransSpatial(GetImpObj());
                 return ret;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                Interop.Check((int)Module1.aba(GetImpObj(), value));
+                Interop.Check((int)Module1.DimAssocSetTransSpatial(GetImpObj(), value));
             }
         }
 
         public unsafe void StartCmdWatcher()
         {
-            Interop.Check((int)Module1.aaz(GetImpObj()));
+            Interop.Check((int)Module1.DimAssocStartCmdWatcher(GetImpObj()));
         }
 
         public unsafe void StartOopsWatcher([MarshalAs(UnmanagedType.U1)] bool bAddAll)
         {
-            Interop.Check((int)Module1.aay(GetImpObj(), bAddAll));
+            Interop.Check((int)Module1.DimAssocStartOopsWatcher(GetImpObj(), bAddAll));
         }
 
         public unsafe void RemoveOopsWatcher()
         {
             // The native result is not checked, so this call never throws on a failed status.
-            Module1.aax(GetImpObj());
+            Module1.DimAssocRemoveOopsWatcher(GetImpObj());
         }
 
         public unsafe void RestoreAssocFromOopsWatcher()
         {
-            Interop.Check((int)Module1.aaw(GetImpObj()));
+            Interop.Check((int)Module1.DimAssocRestoreAssocFromOopsWatcher(GetImpObj()));
         }
 
         public unsafe bool HasOopsWatcher
@@ -129,7 +129,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                var ret = Module1.aav(GetImpObj());
+                var ret = Module1.DimAssocHasOopsWatcher(GetImpObj());
                 return ret;
             }
         }
@@ -139,7 +139,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                var ret = Module1.aas(GetImpObj());
+                var ret = Module1.DimAssocIsAllGeomErased(GetImpObj());
                 return ret;
             }
         }
@@ -148,23 +148,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             // The collection's native pointer is passed directly, so ids must stay alive and
             // undisposed for the duration of the call.
-            Interop.Check((int)Module1.aar(GetImpObj(), (NativeObjectIdCollection*)ids.UnmanagedObject.ToPointer()));
+            Interop.Check((int)Module1.DimAssocUpdateFillet(GetImpObj(), (NativeObjectIdCollection*)ids.UnmanagedObject.ToPointer()));
         }
 
         public unsafe void UpdateAssociativity(ObjectIdCollection ids)
         {
-            Interop.Check((int)Module1.aaq(GetImpObj(), (NativeObjectIdCollection*)ids.UnmanagedObject.ToPointer()));
+            Interop.Check((int)Module1.DimAssocUpdateAssociativity(GetImpObj(), (NativeObjectIdCollection*)ids.UnmanagedObject.ToPointer()));
         }
 
         public unsafe void UpdateXrefSubentPath()
         {
-            Interop.Check((int)Module1.aap(GetImpObj()));
+            Interop.Check((int)Module1.DimAssocUpdateXrefSubentPath(GetImpObj()));
         }
 
         public unsafe void UpdateDueToMirror([MarshalAs(UnmanagedType.U1)] bool wasInMirror)
         {
             // No status check is made here either.
-            Module1.aao(GetImpObj(), wasInMirror);
+            Module1.DimAssocUpdateDueToMirror(GetImpObj(), wasInMirror);
         }
 
         /// <summary>

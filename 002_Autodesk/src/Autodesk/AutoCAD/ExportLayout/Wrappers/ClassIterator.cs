@@ -31,13 +31,13 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         {
             if (iter != null)
             {
-                Module1.abr(iter._unmgdClassIter);
+                Module1.DeleteClassIterator(iter._unmgdClassIter);
             }
         }
 
         private unsafe ClassIterator()
         {
-            _unmgdClassIter = Module1.abq();
+            _unmgdClassIter = Module1.NewClassIterator();
         }
     }
 }

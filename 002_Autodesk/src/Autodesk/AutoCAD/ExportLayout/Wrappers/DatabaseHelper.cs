@@ -25,13 +25,13 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         {
             get
             {
-                return Module1.act(_acdbDatabase);
+                return Module1.DbGetCDynDisplayMode(_acdbDatabase);
             }
             set
             {
                 // The value is narrowed to short before the native call, so values outside the
                 // short range wrap around.
-                Interop.Check((int)Module1.acs(_acdbDatabase, (short)value));
+                Interop.Check((int)Module1.DbSetCDynDisplayMode(_acdbDatabase, (short)value));
             }
         }
 
@@ -40,12 +40,12 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return Module1.acr(_acdbDatabase);
+                return Module1.DbGetGeoMarkerVisibility(_acdbDatabase);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                Interop.Check((int)Module1.acq(_acdbDatabase, value));
+                Interop.Check((int)Module1.DbSetGeoMarkerVisibility(_acdbDatabase, value));
             }
         }
 
@@ -53,11 +53,11 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         {
             get
             {
-                return Module1.acp(_acdbDatabase);
+                return Module1.DbGetMLeaderScale(_acdbDatabase);
             }
             set
             {
-                Interop.Check((int)Module1.aco(_acdbDatabase, value));
+                Interop.Check((int)Module1.DbSetMLeaderScale(_acdbDatabase, value));
             }
         }
 
@@ -65,12 +65,12 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         {
             get
             {
-                return Module1.acn(_acdbDatabase);
+                return Module1.DbGetPreviewType(_acdbDatabase);
             }
             set
             {
                 // Narrowed to short the same way as CDynDisplayMode.
-                Interop.Check((int)Module1.acm(_acdbDatabase, (short)value));
+                Interop.Check((int)Module1.DbSetPreviewType(_acdbDatabase, (short)value));
             }
         }
 

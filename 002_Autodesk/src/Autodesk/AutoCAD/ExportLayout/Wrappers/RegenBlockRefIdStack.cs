@@ -8,7 +8,7 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         public static unsafe void Pop()
         {
             // Pops the native stack of block references being regenerated.
-            Module1.uj(Module1.regenBlockRefIdStack());
+            Module1.PopRegenBlockRefId(Module1.regenBlockRefIdStack());
         }
     }
 }
