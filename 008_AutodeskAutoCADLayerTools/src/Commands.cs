@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.LayerTools
      CommandFlags.UsePickSet, "LAYISO")]
     public static void LAYISO()
     {
-      // Call the VPIsoOffFrz class constructor and pass in the LAYISO function
+      // Call the IsoVpiOffFrz class constructor and pass in the LAYISO function
       IsoVpiOffFrz isoOff = new IsoVpiOffFrz(LayerCommand.LAYISO);
       // Have user select an entity
       bool userSelected = isoOff.ISOSelecEntity();
@@ -171,7 +171,7 @@ namespace Autodesk.AutoCAD.LayerTools
      CommandFlags.Modal, "LAYOFF")]
     public static void LAYOFF()
     {
-      // Call the VPIsoOffFrz class constructor and pass in the LAYOFF function
+      // Call the IsoVpiOffFrz class constructor and pass in the LAYOFF function
       IsoVpiOffFrz isoOff = new IsoVpiOffFrz(LayerCommand.LAYOFF);
       // Have user select entities
       isoOff.OFF_FRZSelecEntity(true);
@@ -191,7 +191,7 @@ namespace Autodesk.AutoCAD.LayerTools
      CommandFlags.Modal, "LAYFRZ")]
     public static void LAYFRZ()
     {
-      // Call the VPIsoOffFrz class constructor and pass in the LAYFRZ function
+      // Call the IsoVpiOffFrz class constructor and pass in the LAYFRZ function
       IsoVpiOffFrz isoFrz = new IsoVpiOffFrz(LayerCommand.LAYFRZ);
       // Have user select entities
       isoFrz.OFF_FRZSelecEntity(true);
@@ -231,7 +231,7 @@ namespace Autodesk.AutoCAD.LayerTools
      CommandFlags.Modal, "LAYVPI")]
     public static void LAYVPI()
     {
-      // Call the VPIsoOffFrz class constructor and pass in the LAYVPI function
+      // Call the IsoVpiOffFrz class constructor and pass in the LAYVPI function
       IsoVpiOffFrz vpiOn = new IsoVpiOffFrz(LayerCommand.LAYVPI);
       // Have user select entities
       vpiOn.VPI_SelectEntity(true);

@@ -89,28 +89,28 @@ namespace Autodesk.AutoCAD.ImportExportSettings
 
             StartupEnv.Migrator.GetInstalledAppList(StartupEnv.ProductRegRootKey);
 
-            OpenFileDialog browseDialog1 = new OpenFileDialog();
+            OpenFileDialog openFileDialog = new OpenFileDialog();
             if (ValraTro.Properties.Settings.Default.ImportInitialDirectory != null && ValraTro.Properties.Settings.Default.ImportInitialDirectory.Length > 0)
             {
-                browseDialog1.InitialDirectory = ValraTro.Properties.Settings.Default.ImportInitialDirectory;
+                openFileDialog.InitialDirectory = ValraTro.Properties.Settings.Default.ImportInitialDirectory;
             }
             else
             {
-                browseDialog1.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
 
-            browseDialog1.Title = LocalResources.GetString("IMPORT_TITLE");
-            browseDialog1.Filter = LocalResources.GetString("ZIP_FILEDIALOG_FILTERS");
-            if (browseDialog1.ShowDialog() != DialogResult.OK || Util.IsEmpty(browseDialog1.FileName))
+            openFileDialog.Title = LocalResources.GetString("IMPORT_TITLE");
+            openFileDialog.Filter = LocalResources.GetString("ZIP_FILEDIALOG_FILTERS");
+            if (openFileDialog.ShowDialog() != DialogResult.OK || Util.IsEmpty(openFileDialog.FileName))
             {
                 return;
             }
 
-            ValraTro.Properties.Settings.Default.ImportInitialDirectory = Path.GetDirectoryName(browseDialog1.FileName);
+            ValraTro.Properties.Settings.Default.ImportInitialDirectory = Path.GetDirectoryName(openFileDialog.FileName);
 
             StartupEnv.ThisProduct.zipInt = new ZipInterface();
             StartupEnv.ThisProduct.m_zipExtractDir = ZipExtractUtil.ExtractDir;
-            int result = StartupEnv.ThisProduct.zipInt.initZipExtraction(browseDialog1.FileName, StartupEnv.MigrationFolder);
+            int result = StartupEnv.ThisProduct.zipInt.initZipExtraction(openFileDialog.FileName, StartupEnv.MigrationFolder);
 
             if (result < 0)
             {
@@ -194,7 +194,7 @@ namespace Autodesk.AutoCAD.ImportExportSettings
                     Application.DoEvents();
 
                     StartupEnv.Logger.LogXMLStartSection(LogSection.ImportCustomizationFile);
-                    busyMsg = string.Format(LocalResources.GetString("IMPORT_FILE"), browseDialog1.FileName);
+                    busyMsg = string.Format(LocalResources.GetString("IMPORT_FILE"), openFileDialog.FileName);
                     StartupEnv.Logger.LogXMLElement(LogOperation.Info, LogCategory.Success, busyMsg);
 
                     var sProductSpecificFilePath = ProductSpecificFilePaths.Instance.GetProductSpecificFilePath("ValraTro.xml");

@@ -105,8 +105,8 @@ namespace Autodesk.AutoCAD.ValraTro
                 {
                     // The registry value can hold several folders separated by ';'; empty entries
                     // from ";;" or a trailing ';' are dropped.
-                    string[] r8vsLocations = sourceToolPaletteFileLocation.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string sourceLocation in r8vsLocations)
+                    string[] sourceLocations = sourceToolPaletteFileLocation.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string sourceLocation in sourceLocations)
                     {
                         string targetLocation = TranslateSourcePathToTargetPath(schemeName, sourceLocation).PurgePath();
                         PathMap[sourceLocation.PurgePath()] = targetLocation;
