@@ -1,5 +1,5 @@
 /*
- * The three types of the rules file (ValraTro.xml) that DataFile.2.cs uses but does not hold (written
+ * The three types of the rules file (ValraTro.xml) that RulesFile.cs uses but does not hold (written
  * for the build): the actions a translation rule can name, the registry tree of a rule's node, and the
  * type of a listed tool-palette item (the serializer needs at least one value in each).
  */
