@@ -94,7 +94,7 @@ namespace Tests
 			return InModel<PdfReference>().Last();
 		}
 
-		// ---- issue 5: attaching
+		// ---- attaching
 
 		[Fact]
 		public void PdfAttachThroughTheDialogMakesOneDefinitionAndAReferenceAtTheOrigin()
@@ -231,7 +231,7 @@ namespace Tests
 			Assert.Equal(new Point3d(3, 4, 0), InModel<PdfReference>().Single().Position);
 		}
 
-		// ---- issue 6: clip, adjust, layers, bind
+		// ---- clip, adjust, layers, bind
 
 		[Fact]
 		public void PdfClipRefusesOtherTypesThenStoresARectangleInUnderlayCoordinates()

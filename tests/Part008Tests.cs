@@ -78,7 +78,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Part 008, LAYISO ... LAYMCH (issue 3).</summary>
+	/// <summary>Part 008, LAYISO ... LAYMCH.</summary>
 	public class Part008LayerStateTests
 	{
 		[Fact]
@@ -250,7 +250,7 @@ namespace Tests
 		}
 	}
 
-	/// <summary>Part 008, LAYDEL, LAYMRG, COPYTOLAYER, CHSPACE and SETBYLAYER (issue 4).</summary>
+	/// <summary>Part 008, LAYDEL, LAYMRG, COPYTOLAYER, CHSPACE and SETBYLAYER.</summary>
 	public class Part008DeleteCopyTests
 	{
 		[Fact]

@@ -1,4 +1,4 @@
-// Written to fill a gap: LAYISO asks whether the current viewport shows a 3D visual style and can switch it
+// Written for the build: LAYISO asks whether the current viewport shows a 3D visual style and can switch it
 // to 2D wireframe, through this class, which was not in the sources. Only the members LAYISO uses are here.
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;

@@ -1,4 +1,4 @@
-// Written to fill a gap: the layer-choosing dialog that LayerToolsUtils, LayerDeleteMergeCommand and
+// Written for the build: the layer-choosing dialog that LayerToolsUtils, LayerDeleteMergeCommand and
 // CopyToLayerCmd open was not in the sources. Only the members those callers use are here.
 using System;
 using System.Collections.Generic;
