@@ -160,7 +160,7 @@ namespace Autodesk.AutoCAD.CustomMigrator
                     // its name and its data before deciding.
                     srcRegEntry.SetCurrentValue(sValueName, srcRegEntry.GetSrcValue(sValueName));
                     // The source root key, not the destination one, is passed as DestRootKey.
-                    eAction = regEntryValidator.Invoke((RegEntry)srcRegEntry, this._srcProd.m_regRootKey, Caller);
+                    eAction = regEntryValidator.Invoke(srcRegEntry, this._srcProd.m_regRootKey, Caller);
 
                     if (eAction != RegEntryAction.Ignore)
                     {

@@ -332,8 +332,7 @@ namespace Autodesk.AutoCAD.DataExtraction
         private static Encoding getEncoding(OutputType ot)
         {
             DebugUtil.Assert(true == isTextFormat(ot));
-            Encoding enc = Encoding.UTF8;
-            return enc;
+            return Encoding.UTF8;
         }
 
         /// <summary>
@@ -859,7 +858,7 @@ namespace Autodesk.AutoCAD.DataExtraction
                 // the first column entry and then add the columns back in.
                 //
                 deleteTableColumn(dt.TableName, "DeleteMe", conn, ot);
-                fieldcount = dt.Columns.Count > 255 ? (int)255 : dt.Columns.Count;
+                fieldcount = dt.Columns.Count > 255 ? 255 : dt.Columns.Count;
                 for (int i = 0; i < fieldcount; i++)
                 {
                     System.Data.DataColumn dc = dt.Columns[i];
@@ -879,7 +878,7 @@ namespace Autodesk.AutoCAD.DataExtraction
             //
             // Limited to 255 DataColumns per my research
             //
-            fieldcount = dt.Columns.Count > 255 ? (int)255 : dt.Columns.Count;
+            fieldcount = dt.Columns.Count > 255 ? 255 : dt.Columns.Count;
             if (0 == fieldcount)
             {
                 throw new System.ArgumentException("No fields defined in DataTable", "dt");
@@ -1062,7 +1061,7 @@ namespace Autodesk.AutoCAD.DataExtraction
             // the column character width issue
             //
             bool colsAdded = false;
-            int cols = dr.Table.Columns.Count > 255 ? (int)255 : dr.Table.Columns.Count;
+            int cols = dr.Table.Columns.Count > 255 ? 255 : dr.Table.Columns.Count;
             for (int i = 0; i < cols; i++)
             {
                 System.Data.DataColumn dc = dr.Table.Columns[i];

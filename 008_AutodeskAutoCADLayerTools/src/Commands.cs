@@ -80,7 +80,7 @@ namespace Autodesk.AutoCAD.LayerTools
             }
 
             //Clear the xdata on the layer states dictionary
-            dbDict.XData = new ResultBuffer(new TypedValue(1001, "AcLayerTools"));
+            dbDict.XData = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, "AcLayerTools"));
 
             //Check which tab we are in and switch to that tab
             //Make layout current layout that was made current when layiso command was called

@@ -36,9 +36,7 @@ namespace Autodesk.AutoCAD.RecoverAll
 		/// </summary>
 		private bool RecoverAllTaskDialogCallback(ActiveTaskDialog taskDialog, TaskDialogCallbackArgs args, object mpCallbackData)
 		{
-			const int TDN_VERIFICATION_CLICKED = 8;
-
-			if (args.Notification == (TaskDialogNotification)TDN_VERIFICATION_CLICKED)
+			if (args.Notification == TaskDialogNotification.VerificationClicked)
 				taskDialog.EnableButton(1002, !args.VerificationFlagChecked);
 			return (false);
 		}

@@ -8,7 +8,7 @@ namespace Autodesk.AutoCAD.ExportLayout.Wrappers
         public static void SetCurrentViewport(int vpNumber)
         {
             // The returned status is discarded, so a failure here raises no exception.
-            var stat = Module1.acedSetCurrentVPort(vpNumber);
+            Module1.acedSetCurrentVPort(vpNumber);
         }
         public static void SwitchToModelSpace()
         {
