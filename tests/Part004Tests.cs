@@ -182,6 +182,24 @@ namespace Tests
 			string output = Run("PDFATTACH\nDIR/sub/plan.pdf\ntextBoxKey=upper-x\nbuttonOK\ntextBoxKey=floor\nbuttonOK\nbtn_ok\n0,0\n\n");
 			Assert.Contains("[dialog Duplicate PDF Name]", output);
 			Assert.Equal(new[] { "floor-1", "plan-1" }, DefinitionKeys(typeof(PdfDefinition)).OrderBy(k => k));
+			// cancelling the name leaves the existing files to choose from, and OK attaches the chosen sheet of the first without an error
+			output = Run("PDFATTACH\nDIR/sub/plan.pdf\nbuttonCancel\nsheetListBox[click]=93,30\nbtn_ok\n0,0\n\n");
+			Assert.DoesNotContain("Value cannot be null", output);
+			Assert.Equal(new[] { "floor-1", "plan-1", "plan-2" }, DefinitionKeys(typeof(PdfDefinition)).OrderBy(k => k));
+			Assert.Equal(3, InModel<PdfReference>().Count);
+			// an unloaded definition's name is taken too: it is asked for again, not replaced
+			using (var t = Db.TransactionManager.StartTransaction())
+			{
+				var defs = (DBDictionary)t.GetObject(((DBDictionary)t.GetObject(Db.NamedObjectsDictionaryId, OpenMode.ForRead)).GetAt(UnderlayDefinition.GetDictionaryKey(typeof(PdfDefinition))), OpenMode.ForWrite);
+				var unloaded = new PdfDefinition { SourceFileName = Path.Combine(dir, "missing.pdf") };
+				defs.SetAt("part", unloaded);
+				t.AddNewlyCreatedDBObject(unloaded, true);
+				t.Commit();
+			}
+			File.Copy(Path.Combine(dir, "plan.pdf"), Path.Combine(dir, "part.pdf"));
+			output = Run("PDFATTACH\nDIR/part.pdf\nbuttonOK\nbtn_ok\n0,0\n\n");
+			Assert.Contains("[dialog Duplicate PDF Name]", output);
+			Assert.Equal(new[] { "floor-1", "part", "part_1-1", "plan-1", "plan-2" }, DefinitionKeys(typeof(PdfDefinition)).OrderBy(k => k));
 		}
 
 		[Fact]

@@ -775,8 +775,8 @@ namespace Autodesk.AutoCAD.Underlay
 
             // add new entry
             UnderlayFileInfo newfileInfo = null;
-            // fileInfoList holds only the loaded definitions, so GetUniqueKey tests the new key
-            // against those alone.
+            // fileInfoList holds only the loaded definitions; GetUniqueKey also tests the new key
+            // against the keys of the unloaded ones.
             newfileInfo = new UnderlayFileInfo(m_IncomingFile, 
                 GetUniqueKey(m_IncomingFile, fileInfoList), m_FileType, m_IncomingSheets);
             newfileInfo.IncomingPath = m_IncomingFile;
@@ -1272,7 +1272,7 @@ namespace Autodesk.AutoCAD.Underlay
                     (file, key, m_FileType);
                 // Relies on UnderlayFileInfo equality. Whatever it compares decides what counts as
                 // a duplicate.
-                if (!undInfos.Contains(fileInfo))
+                if (!undInfos.Contains(fileInfo) && !m_existingUnderlayDefs.Contains(key))
                     return key;
 
                 int nIndex = 0;
@@ -1287,7 +1287,7 @@ namespace Autodesk.AutoCAD.Underlay
                     fileInfo = new UnderlayFileInfo
                         (file, key, m_FileType);
                 }
-                while (undInfos.Contains(fileInfo));
+                while (undInfos.Contains(fileInfo) || m_existingUnderlayDefs.Contains(key));
 
                 // The user may accept or edit the suggested key. The edited key goes round the
                 // outer loop again and is re-tested for duplicates.
@@ -1660,8 +1660,8 @@ namespace Autodesk.AutoCAD.Underlay
             }
 
             // The temporary definition made for the incoming file is unloaded and removed, so only
-            // the per-sheet definitions stay in the drawing.
-            if (bRemoveMainKey)
+            // the per-sheet definitions stay in the drawing. There is none when naming was cancelled.
+            if (bRemoveMainKey && null != m_IncomingKey)
             {
                 // This looks up m_IncomingKey, not mainKey. When another existing file is
                 // selected, the incoming file's temporary entry is the one removed.
