@@ -140,12 +140,14 @@ namespace Tests
 		{
 			var door = MakeDrawing();
 			var output = Run(door, "BEDIT DOOR\nINVOKEBTABLEDIALOG3 " + door.Table + " Yes\nmAddPropBtn\nParameterList=MAKER\nOkBtn\n"
-				+ "mNewPropBtn\ntextBox1=9bad\nbutton1\ntextBox1=Depth\ntextBox2=12\nbutton1\nmOkBtn\n");
+				+ "mNewPropBtn\ntextBox1=9bad\nbutton1\ntextBox1=Depth\ntextBox2=12\nbutton1\nmMustMatch=false\nmCustomGrid[menu 0,2]=lastValueToolStripMenuItem\nmOkBtn\n");
 			Assert.Contains("Invalid or duplicate parameter name: 9bad", output);
 			Assert.Contains("Result: True", output);
 			var table = Get<BlockPropertiesTable>(door.Table);
 			Assert.Equal(new[] { "Width", "Height", "MAKER", "Depth" }, Enumerable.Range(0, 4).Select(c => table.Columns[c].Parameter.Name));
 			Assert.Equal(12.0, ((BlockUserParameter)table.Columns[3].Parameter.ParameterObject).Value);
+			// the text column's value for unmatched rows can be set (here to the last value)
+			Assert.Empty(table.Columns[2].UnmatchedValue);
 		}
 
 		[Fact]

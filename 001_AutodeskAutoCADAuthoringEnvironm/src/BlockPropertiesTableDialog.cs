@@ -421,9 +421,9 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                         DataGridViewPasteTextBoxColumn textColumn = new DataGridViewPasteTextBoxColumn();
 
                         // Support multiline text editing for text attributes.
-                        if (DwgDataType.DwgHandle == parameter.DataType)
+                        if (DwgDataType.DwgText == parameter.DataType)
                         {
-                            // Only a handle-typed parameter whose parameter object is a multiline
+                            // Only a text-typed parameter whose parameter object is a multiline
                             // attribute definition gets multiline editing.
                             using (DBObject obj = parameter.ParameterObject)
                             {
@@ -726,9 +726,9 @@ namespace Autodesk.AutoCAD.AuthoringEnvironment
                     break;
                 }
 
-                // Only handle-typed parameters without a value set accept a typed unmatched value;
+                // Only text-typed parameters without a value set accept a typed unmatched value;
                 // all others are gray and read-only.
-                if (parameter.DataType != DwgDataType.DwgHandle || parameter.ValueSet != null)
+                if (parameter.DataType != DwgDataType.DwgText || parameter.ValueSet != null)
                 {
                     newCol.ReadOnly = true;
                     newCol.DefaultCellStyle.ForeColor = newCol.DefaultCellStyle.SelectionForeColor = Color.Gray;
