@@ -238,6 +238,12 @@ namespace Tests
 			var tab = Path.Combine(dir, "out.txt");
 			AdoOutput.SaveDataTableToFile(tab, Sample(), AdoOutput.OutputType.tabAnsi);
 			Assert.Equal(new[] { "Name\tCount", "A\t1", "B\t2", "\t3" }, File.ReadAllLines(tab));
+			// a value holding the delimiter or a quote stays one field
+			var csv = Path.Combine(dir, "out.csv");
+			var quoted = Sample();
+			quoted.Rows.Add("He said \"hi\", then", 4);
+			AdoOutput.SaveDataTableToFile(csv, quoted, AdoOutput.OutputType.csvAnsi);
+			Assert.Equal("\"He said \"\"hi\"\", then\",4", File.ReadAllLines(csv).Last());
 			var xml = Path.Combine(dir, "out.xml");
 			AdoOutput.SaveDataTableToFile(xml, Sample(), AdoOutput.OutputType.xml);
 			Assert.Contains("<T>\r\n    <Name>B</Name>\r\n    <Count>2</Count>".Replace("\r\n", Environment.NewLine), File.ReadAllText(xml));

@@ -427,11 +427,11 @@ namespace Autodesk.AutoCAD.DataExtraction
                 {
                     if (dc.Ordinal > 0)
                     {
-                        builder.AppendFormat("{0}{1}", csvDelimiter, dc.ColumnName);
+                        builder.AppendFormat("{0}{1}", csvDelimiter, QuoteField(dc.ColumnName, csvDelimiter));
                     }
                     else
                     {
-                        builder.AppendFormat("{0}", dc.ColumnName);
+                        builder.AppendFormat("{0}", QuoteField(dc.ColumnName, csvDelimiter));
                     }
                 }
                 writer.WriteLine(builder.ToString());
@@ -454,11 +454,11 @@ namespace Autodesk.AutoCAD.DataExtraction
                     {
                         if (dc.Ordinal > 0)
                         {
-                            builder.AppendFormat("{0}{1}", csvDelimiter, dr[dc].ToString());
+                            builder.AppendFormat("{0}{1}", csvDelimiter, QuoteField(dr[dc].ToString(), csvDelimiter));
                         }
                         else
                         {
-                            builder.AppendFormat("{0}", dr[dc].ToString());
+                            builder.AppendFormat("{0}", QuoteField(dr[dc].ToString(), csvDelimiter));
                         }
                     }
                     writer.WriteLine(builder.ToString());
@@ -791,8 +791,9 @@ namespace Autodesk.AutoCAD.DataExtraction
                     colDefinition =
                         "[<COLUMNNAME>] <DATATYPE> " +
                         "CONSTRAINT FK_<TABLENAME>_<COLUMNNAME>_TO_<PARENTTABLENAME>_<COLUMNNAME> " +
-                        "REFERENCES [<PARENTTABLENAME>]([<COLUMNNAME>])";
+                        "REFERENCES [<PARENTTABLENAME>]([<PARENTCOLUMNNAME>])";
                     colDefinition = colDefinition.Replace("<PARENTTABLENAME>", pc.Table.TableName);
+                    colDefinition = colDefinition.Replace("<PARENTCOLUMNNAME>", NameToAdoName(pc.ColumnName));
                     colDefinition = colDefinition.Replace("<TABLENAME>", dc.Table.TableName);
 
                 }
@@ -1284,6 +1285,19 @@ namespace Autodesk.AutoCAD.DataExtraction
             }
         }
 
+
+        /// <summary>
+        /// Encloses a field that holds the delimiter, a quote or a line break
+        /// in quotes, doubling its quotes, so it stays one field.
+        /// </summary>
+        private static string QuoteField(string field, string delimiter)
+        {
+            if (field.IndexOfAny((delimiter + "\"\r\n").ToCharArray()) < 0)
+            {
+                return field;
+            }
+            return "\"" + field.Replace("\"", "\"\"") + "\"";
+        }
 
         /// <summary>
         /// Removes character sequences that are not considered valid
