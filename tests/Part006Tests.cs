@@ -79,15 +79,30 @@ namespace Tests
 		{
 			using (var s = new SettingsProgram())
 			{
-				string ctb = Seed(s), zip = s.Put("out.zip");
+				string ctb = Seed(s), zip = s.Put("out.zip"), fav = s.Put("roaming20/Support/MyFavorites.matlib");
 				Export(s, zip);
+				// the zip also lists a user library (the zipped favourite file) for the profile Mine
+				using (var z = ZipFile.Open(zip, ZipArchiveMode.Update))
+				{
+					var entry = z.Entries.Single(e => e.Name == "MigrationDataFile.xml");
+					XDocument data;
+					using (var r = entry.Open()) data = XDocument.Load(r);
+					data.Root.Element("MaterialLibraries").Element("UserMaterialLibraries").Add(new XElement("UserMatLibFileInfo",
+						new XElement("Path", fav), new XElement("Name", "Woods"), new XElement("Profiles", new XElement("string", "Mine"))));
+					string name = entry.FullName;
+					entry.Delete();
+					using (var w = z.CreateEntry(name).Open()) data.Save(w);
+				}
+				string storage = s.Put("roaming20/Support/Profiles/Mine/Profile.aws", "<MaterialBrowserState><Libraries /></MaterialBrowserState>");
 				s.Set(true, Root20 + @"\Profiles\Mine\General", "CursorSize", 9);
-				foreach (var file in new[] { ctb, s.Put("roaming20/Support/MyFavorites.matlib"), s.Put("roaming20/Support/wood.png") })
+				foreach (var file in new[] { ctb, fav, s.Put("roaming20/Support/wood.png") })
 					File.Delete(file);
 				var (code, output) = s.Run("import", "File name:=" + zip + "\nOpen\nok\n");
 				Assert.Contains("[dialog Import settings] viewLog ok", output);
 				Assert.Equal("5", s.Get(true, Root20 + @"\Profiles\Mine\General", "CursorSize"));
-				Assert.True(File.Exists(ctb) && File.Exists(s.Put("roaming20/Support/MyFavorites.matlib")) && File.Exists(s.Put("roaming20/Support/wood.png")));
+				Assert.True(File.Exists(ctb) && File.Exists(fav) && File.Exists(s.Put("roaming20/Support/wood.png")));
+				var library = XDocument.Load(storage).Descendants("Library").Single();
+				Assert.Equal(new[] { "Woods", fav }, new[] { (string)library.Attribute("name"), (string)library.Attribute("file") });
 			}
 		}
 

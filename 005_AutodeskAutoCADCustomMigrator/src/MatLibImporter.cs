@@ -8,8 +8,9 @@ using System.Text;
 namespace Autodesk.AutoCAD.CustomMigrator
 {
     /// <summary>
-    /// Restores the favourite material library from the migration zip into the local product and
-    /// clears the user library lists in every local profile.
+    /// Restores the favourite material library from the migration zip into the local product,
+    /// clears the user library lists in every local profile and restores the user libraries of the
+    /// zip into the profiles that listed them.
     /// </summary>
     public class MatLibImporter : Logable
     {
@@ -44,8 +45,9 @@ namespace Autodesk.AutoCAD.CustomMigrator
                 ImportMyFavMatLib();
 
                 // Every local profile's user library list is emptied even when the package has no
-                // user libraries.
+                // user libraries; the package's user libraries are then written to their profiles.
                 ClearUserLibrariesFromProfiles();
+                ImportUserMatLib();
 
                 return true;
             }
