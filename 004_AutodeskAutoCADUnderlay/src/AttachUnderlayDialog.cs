@@ -1270,8 +1270,8 @@ namespace Autodesk.AutoCAD.Underlay
             {
                 UnderlayFileInfo fileInfo = new UnderlayFileInfo
                     (file, key, m_FileType);
-                // Relies on UnderlayFileInfo equality. Whatever it compares decides what counts as
-                // a duplicate.
+                // Relies on UnderlayFileInfo equality and on the keys of all existing definitions.
+                // Whatever they compare decides what counts as a duplicate.
                 if (!undInfos.Contains(fileInfo) && !m_existingUnderlayDefs.Contains(key))
                     return key;
 
